@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class ButtonSoundOnClick : MonoBehaviour, IPointerClickHandler
+{
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        SoundManager.PlayButtonSound();
+    }
+}

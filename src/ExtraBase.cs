@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ExtraBase : Additional {
+    [Header("Extra")]
+    public bool placeableAsWeapon;
+}

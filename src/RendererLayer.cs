@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class RendererLayer : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
