@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.Events: events with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	public abstract class UnityEventBase
+	{
+		public abstract void RemoveAllListeners();
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		readonly List<UnityAction> calls = new List<UnityAction>();
+		public void AddListener(UnityAction call) => calls.Add(call);
+		public void RemoveListener(UnityAction call) => calls.Remove(call);
+		public override void RemoveAllListeners() => calls.Clear();
+		public void Invoke()
+		{
+			foreach (var c in calls.ToArray())
+			{
+				try { c(); } catch (Exception e) { Debug.LogException(e); }
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+		public void AddListener(UnityAction<T0> call) => calls.Add(call);
+		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
+		public override void RemoveAllListeners() => calls.Clear();
+		public void Invoke(T0 arg0)
+		{
+			foreach (var c in calls.ToArray())
+			{
+				try { c(arg0); } catch (Exception e) { Debug.LogException(e); }
+			}
+		}
+	}
+}

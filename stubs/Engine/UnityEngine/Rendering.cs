@@ -1,0 +1,146 @@
+// Stand-in for Unity's renderers, camera, canvas, animator, audio and particles: nothing is drawn or played, each keeps its state.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Renderer : Component
+	{
+		public Material sharedMaterial { get; set; } = new Material();
+		public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+		public int sortingOrder { get; set; }
+		public int sortingLayerID { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+		public bool enabled { get; set; } = true;
+		/// <summary>Size of what is drawn, in local units (a sprite's is its pixels over 100).</summary>
+		internal virtual Vector2 LocalSize => Vector2.one;
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				Vector2 l = LocalSize;
+				return new Bounds(transform.position, new Vector3(Math.Abs(l.x * s.x), Math.Abs(l.y * s.y), 0));
+			}
+		}
+	}
+
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite { get; set; }
+		public Color color { get; set; } = Color.white;
+		public bool flipX { get; set; }
+		internal override Vector2 LocalSize => sprite && sprite.texture ? new Vector2(sprite.texture.width / 100f, sprite.texture.height / 100f) : Vector2.zero;
+	}
+
+	public class LineRenderer : Renderer
+	{
+		readonly Dictionary<int, Vector3> positions = new Dictionary<int, Vector3>();
+		public void SetPosition(int index, Vector3 position) => positions[index] = position;
+		public Vector3 GetPosition(int index) => positions.TryGetValue(index, out var p) ? p : Vector3.zero;
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class Camera : Behaviour
+	{
+		public float orthographicSize { get; set; } = 5;
+		public bool orthographic { get; set; } = true;
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera c in FindObjectsOfType<Camera>()) if (c.tag == "MainCamera") return c;
+				return null;
+			}
+		}
+		float UnitsPerPixel => orthographicSize * 2 / Screen.height;
+		public Vector3 ScreenToWorldPoint(Vector3 p)
+		{
+			Vector3 c = transform.position;
+			return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, p.z + c.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 p)
+		{
+			Vector3 c = transform.position;
+			return new Vector3((p.x - c.x) / UnitsPerPixel + Screen.width / 2f, (p.y - c.y) / UnitsPerPixel + Screen.height / 2f, p.z - c.z);
+		}
+	}
+
+	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+	public class Canvas : Behaviour
+	{
+		public RenderMode renderMode { get; set; }
+		public float scaleFactor { get; set; } = 1;
+		public int sortingOrder { get; set; }
+		public Camera worldCamera { get; set; }
+	}
+	public class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+	}
+
+	public struct AnimatorStateInfo
+	{
+		public int shortNameHash { get; internal set; }
+		public float normalizedTime { get; internal set; }
+		public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash;
+	}
+
+	public class Animator : Behaviour
+	{
+		public List<string> layers = new List<string> { "Base Layer" };
+		public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		public readonly Dictionary<int, int> states = new Dictionary<int, int>();
+		public float speed { get; set; } = 1;
+		/// <summary>A stable hash of the name, the same for a state played and one asked for.</summary>
+		public static int StringToHash(string name)
+		{
+			unchecked
+			{
+				int h = (int)2166136261;
+				foreach (char ch in name) h = (h ^ ch) * 16777619;
+				return h;
+			}
+		}
+		public int GetLayerIndex(string layerName) => layers.IndexOf(layerName);
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => states[Math.Max(layer, 0)] = stateNameHash;
+		public void SetTrigger(string name) => parameters[name] = true;
+		public void ResetTrigger(string name) => parameters.Remove(name);
+		public void SetBool(string name, bool value) => parameters[name] = value;
+		public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
+		public void SetFloat(string name, float value) => parameters[name] = value;
+		public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
+		public void SetInteger(string name, int value) => parameters[name] = value;
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
+			new AnimatorStateInfo { shortNameHash = states.TryGetValue(Math.Max(layerIndex, 0), out int h) ? h : 0 };
+	}
+
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip { get; set; }
+		public bool loop { get; set; }
+		public float volume { get; set; } = 1;
+		public bool mute { get; set; }
+		public bool playOnAwake { get; set; }
+		public bool isPlaying { get; private set; }
+		public void Play() => isPlaying = clip != null;
+		public void Stop() => isPlaying = false;
+		public void PlayOneShot(AudioClip c, float volumeScale = 1) { }
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1;
+	}
+
+	public class ParticleSystem : Component
+	{
+		public bool isPlaying { get; private set; }
+		public void Play() => isPlaying = true;
+		public void Stop() => isPlaying = false;
+	}
+}
