@@ -545,7 +545,7 @@ public class Additional : MonoBehaviour
 		flyDamage.Init(position, damage, isCritical, decreasedWithArmor);
 	}
 
-	public virtual float ApplyDamage(float damage, Collider2D collider)
+	public virtual float ApplyDamage(float damage, Collider2D collider = null)
 	{
 		damage = CalculateResistance(damage, collider);
 		// Health is not changed here; the reduced damage goes to the vehicle with the slot key, or

@@ -23,4 +23,12 @@ public class Awaker : MonoBehaviour
             a.OnStart();
         }
     }
+
+    void Update()
+    {
+        foreach(var u in updateables)
+        {
+            u.OnUpdate();
+        }
+    }
 }

@@ -10,7 +10,7 @@ using LitJson;
 using UnityEngine.SceneManagement;
 using UnityEngine.Advertisements;
 
-public class MainMenu : MonoBehaviour
+public class MainMenu : UnityEngine.MonoBehaviour
 {
     public static MainMenu self = null;
 	//reference objects player actions

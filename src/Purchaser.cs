@@ -4,6 +4,7 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using VoxelBusters.NativePlugins;
+using PlatformID = VoxelBusters.NativePlugins.PlatformID;
 
 public class Purchaser : MonoBehaviour, IAwakeable
 {

@@ -11,6 +11,10 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IS
     [SerializeField, HideInInspector]
     List<TValue> values = new List<TValue>();
 
+    public SerializableDictionary() { }
+
+    public SerializableDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary) { }
+
     public virtual TValue GetValue(TKey key)
     {
         TValue v;

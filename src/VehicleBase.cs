@@ -171,7 +171,7 @@ public class VehicleBase : Photon.MonoBehaviour
 
     }
 
-    public virtual void LimitMaxSpeed(float limit)
+    public virtual void LimitMaxSpeed(float limit = -1)
     {
         maxSpeedLimit = limit;
     }

@@ -63,7 +63,7 @@ namespace Facebook.Unity
 		}
 	}
 
-	static class Utilities
+	public static class Utilities
 	{
 		public static bool TryGetValue<T>(this IDictionary<string, object> dictionary, string key, out T value)
 		{

@@ -250,7 +250,8 @@ public static class PhotonNetwork
 	/// <summary>Delivers an event as if another client had raised it.</summary>
 	public static void ReceiveEvent(byte eventCode, object content, int senderId) => OnEventCall?.Invoke(eventCode, content, senderId);
 
-	internal static void Reset()
+	/// <summary>Back to a new client (between runs in one process).</summary>
+	public static void Reset()
 	{
 		connected = insideLobby = false;
 		room = null;

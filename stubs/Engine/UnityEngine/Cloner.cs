@@ -70,7 +70,7 @@ namespace UnityEngine
 
 		static bool Serialized(FieldInfo f, bool engineType)
 		{
-			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
 			if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
 			if (f.Name == "owner" || f.Name == "parentT" || f.Name == "children" || f.Name == "awoken" || f.Name == "started") return false;
 			if (engineType) return true;

@@ -1,0 +1,7 @@
+/*
+ * A scene script that Awaker updates every frame.
+ */
+public interface IUpdateable
+{
+    void OnUpdate();
+}

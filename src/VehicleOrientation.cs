@@ -1,0 +1,5 @@
+public enum VehicleOrientation
+{
+    Left = 0,
+    Right = 1
+}
