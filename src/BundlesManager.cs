@@ -149,6 +149,7 @@ public static class BundlesManager
             if (bundle) bundle.Unload(true);
         }
         bundles.Clear();
+        loading.Clear();
         if (Directory.Exists(CacheFolder)) Directory.Delete(CacheFolder, true);
     }
 }

@@ -1,43 +1,78 @@
 using System;
 using System.IO;
 using System.Threading;
+using GameServerStandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Builds what a scene would hold and runs the frame loop, as the engine would.</summary>
+/// <summary>Builds what a scene would hold (Scenes/NAME.json when the game loads NAME) and runs the frame loop.</summary>
 public static class Scene
 {
-    /// <summary>A fresh engine, PlayerPrefs in a new folder, and the game's static state cleared.</summary>
+    public static GameObject root;
+
+    static Scene()
+    {
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "Scenes", scene.name + ".json");
+            if (File.Exists(file))
+            {
+                var prefab = (GameObject)AssetLoader.Load(File.ReadAllText(file), scene.name, typeof(GameObject), n => Resources.Load(n, typeof(Object)));
+                root = Object.Instantiate(prefab);
+                root.name = scene.name;
+            }
+        };
+    }
+
+    /// <summary>A fresh engine, PlayerPrefs and caches in a new folder, and the game's static state cleared.</summary>
     public static void Reset()
     {
         EngineLoop.Reset();
         PhotonNetwork.Reset();
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+        BundlesManager.CleanCache();
         Localization.langs.Clear();
         Localization.dictionary.Clear();
         Localization.fields.Clear();
         Localization.currentLang = null;
         Core.authData = null;
         Core.sessionID = null;
-        BundlesManager.CleanCache();
         Debug.errors.Clear();
+        root = null;
     }
 
-    public static GameObject Object(string name, Transform parent = null, bool active = true)
+    /// <summary>Reset, the server stand-in on a free port with GameSettings pointed at it, and Core.</summary>
+    public static GameServer Start()
     {
-        var go = new GameObject(name);
-        if (parent) go.transform.SetParent(parent, false);
-        go.SetActive(active);
-        return go;
+        Reset();
+        GameServer server = GameServer.Start(0, GameServer.FindBundles(AppContext.BaseDirectory));
+        GameSettings.Instance._phpUrl = "http://127.0.0.1:" + server.Port + "/";
+        GameSettings.Instance._bundlesUrl = GameSettings.Instance._phpUrl + "bundles/";
+        new GameObject("Core").AddComponent<Core>();
+        return server;
     }
 
-    public static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component
+    /// <summary>Loads the scene as the game does, and waits for its start to settle.</summary>
+    public static void Load(string name)
     {
-        return Object(name, parent, active).AddComponent<T>();
+        SceneManager.LoadScene(name);
+        StepUntil(() => root && root.name == name && SceneManager.GetActiveScene().name == name);
+        Step(3);
     }
+
+    /// <summary>A component of the current scene, inactive ones too.</summary>
+    public static T Get<T>(string path = null) where T : Component
+    {
+        Transform t = path == null ? root.transform : root.transform.Find(path);
+        return path == null ? t.GetComponentInChildren<T>(true) : t.GetComponent<T>();
+    }
+
+    public static GameObject Find(string path) => root.transform.Find(path).gameObject;
 
     public static void Step(int frames = 1)
     {
@@ -45,7 +80,7 @@ public static class Scene
     }
 
     /// <summary>Steps until the condition holds, letting real replies arrive; fails after the timeout.</summary>
-    public static void StepUntil(Func<bool> condition, double seconds = 10)
+    public static void StepUntil(Func<bool> condition, double seconds = 15)
     {
         DateTime end = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
@@ -56,12 +91,32 @@ public static class Scene
         }
     }
 
-    /// <summary>Puts a bundle into the download cache, as if fetched before.</summary>
-    public static void CacheBundle(string name, string json)
+    /// <summary>Waits until the game's pending server requests are answered.</summary>
+    public static void Settle()
     {
-        string folder = Path.Combine(Application.temporaryCachePath, "bundles");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, name), json);
+        StepUntil(() => !PHP.Contains(PHPAction.Login) && !PHP.Contains(PHPAction.Singup) && !PHP.Contains(PHPAction.Regcode) && !(Gui.self && Gui.self.loading.activeSelf));
+        Step(2);
+    }
+
+    /// <summary>The message the pop-up shows, "" when closed.</summary>
+    public static string Message => Get<ConfirmPanel>().gameObject.activeSelf ? Get<ConfirmPanel>().text.text : "";
+
+    public static void Type(string path, string text) => Get<InputField>(path).text = text;
+
+    /// <summary>Signs up by e-mail through the login panel and confirms with the mailed code.</summary>
+    public static void SignUp(GameServer server, string email, string pass = "secret", string name = "Tester")
+    {
+        Get<LoginPanel>().TogglePanels(2);
+        Type("Login/SignUp/Email", email);
+        Type("Login/SignUp/Name", name);
+        Type("Login/SignUp/Password", pass);
+        Type("Login/SignUp/Repeat", pass);
+        Get<LoginPanel>().Singup();
+        StepUntil(() => Find("Login/Verify").activeSelf);
+        Type("Login/Verify/Code", server.mail[server.mail.Count - 1].Split(' ')[^1]);
+        Get<LoginPanel>().Verify();
+        StepUntil(() => Core.isAuthorized);
+        Settle();
     }
 
     public static void Click(Component c) => UnityEngine.EventSystems.ExecuteEvents.Click(c.gameObject);

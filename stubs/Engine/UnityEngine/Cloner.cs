@@ -84,6 +84,28 @@ namespace UnityEngine
 					if (Serialized(f, engineType || t.Assembly == typeof(Object).Assembly)) yield return f;
 		}
 
+		/// <summary>A new instance as Unity's serializer makes it: by the parameterless constructor, else without one.</summary>
+		internal static object New(Type t) =>
+			t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true)
+				: System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+
+		/// <summary>As Unity's serializer does for a new script: null strings, arrays, lists and serializable classes become empty ones.</summary>
+		internal static void InitSerialized(object o)
+		{
+			if (o.GetType().Assembly == typeof(Object).Assembly) return;
+			foreach (FieldInfo f in Fields(o.GetType(), false))
+			{
+				if (f.GetValue(o) != null || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+				Type t = f.FieldType;
+				if (t == typeof(string)) f.SetValue(o, "");
+				else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+				else if (typeof(Object).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract) continue;
+				else if ((typeof(IList).IsAssignableFrom(t) && t.IsGenericType) || t.IsDefined(typeof(SerializableAttribute), false))
+					f.SetValue(o, New(t));
+			}
+		}
+
 		internal static void CopyFields(object src, object dst, Dictionary<object, object> map, bool engineType)
 		{
 			if (src is ISerializationCallbackReceiver r) r.OnBeforeSerialize();
@@ -113,7 +135,7 @@ namespace UnityEngine
 			}
 			if (t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(Object).Assembly)
 			{
-				object n = Activator.CreateInstance(t, true);
+				object n = New(t);
 				CopyFields(v, n, map, t.Assembly == typeof(Object).Assembly);
 				return n;
 			}

@@ -118,6 +118,7 @@ namespace UnityEngine
 			if (typeof(EventSystems.UIBehaviour).IsAssignableFrom(type) && !(transform is RectTransform)) AddComponent(typeof(RectTransform));
 			c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
+			Cloner.InitSerialized(c);
 			components.Add(c);
 			if (isLive && activeInHierarchy) EngineLoop.Awaken(c);
 			return c;
