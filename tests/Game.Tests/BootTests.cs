@@ -7,7 +7,7 @@ public class BootTests
     [Fact]
     public void TheStartPreloadsTheBundlesWithProgressThenLoadsMain()
     {
-        using (Scene.Start())
+        using (Scene.Start(boot: false))
         {
             SceneManager.LoadNow("Boot");
             UpdatesChecker checker = Program.CreateFirstScene();

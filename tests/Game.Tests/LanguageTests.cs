@@ -6,9 +6,8 @@ public class LanguageTests
     [Fact]
     public void ChoosingTheLanguageOnFirstRunAppliesItAndGoesOnToSignIn()
     {
-        using (Scene.Start())
+        using (Scene.Start(null))
         {
-            Scene.Load("Main");
             var panel = Scene.Get<PanelLangs>();
             Scene.StepUntil(() => panel.gameObject.activeSelf);
             var label = Scene.Get<UnityEngine.UI.Text>("Login/GP");

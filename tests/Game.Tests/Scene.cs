@@ -46,14 +46,24 @@ public static class Scene
         root = null;
     }
 
-    /// <summary>Reset, the server stand-in on a free port with GameSettings pointed at it, and Core.</summary>
-    public static GameServer Start()
+    /// <summary>Reset, the server stand-in on a free port with GameSettings pointed at it; then, unless told not
+    /// to, the game boots as the start does (bundles preloaded) into the Main scene, with a language already chosen
+    /// when one is given.</summary>
+    public static GameServer Start(string lang = "en", bool boot = true)
     {
         Reset();
         GameServer server = GameServer.Start(0, GameServer.FindBundles(AppContext.BaseDirectory));
         GameSettings.Instance._phpUrl = "http://127.0.0.1:" + server.Port + "/";
         GameSettings.Instance._bundlesUrl = GameSettings.Instance._phpUrl + "bundles/";
-        new GameObject("Core").AddComponent<Core>();
+        if (lang != null) PlayerPrefs.SetString("lang", lang);
+        if (boot)
+        {
+            SceneManager.LoadNow("Boot");
+            Program.CreateFirstScene();
+            StepUntil(() => root && root.name == "Main");
+            StepUntil(() => Localization.langs.Count > 0);
+            Step(3);
+        }
         return server;
     }
 

@@ -8,9 +8,7 @@ public class SignInTests
     static GameServer Open()
     {
         GameServer server = Scene.Start();
-        PlayerPrefs.SetString("lang", "en");
-        Scene.Load("Main");
-        Scene.StepUntil(() => Localization.langs.Count > 0 && !Scene.Find("Overlay").activeSelf);
+        Scene.StepUntil(() => !Scene.Find("Overlay").activeSelf);
         return server;
     }
 

@@ -127,7 +127,7 @@ namespace UnityEngine.UI
 				if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
 				if (m_Text == value) return;
 				m_Text = value;
-				onValueChanged.Invoke(value);
+				onValueChanged?.Invoke(value);
 			}
 		}
 	}
