@@ -146,7 +146,7 @@ public class Core : MonoBehaviour
         PHP.Request(PHPAction.Updates, data);
     }
 
-    /// <summary>Applies to the game whatever a server reply carries: currency, a newer version, chat, private messages, a notice.</summary>
+    /// <summary>Applies to the game whatever a server reply carries: currency, the cars as the server has them, a newer version, chat, private messages, a notice.</summary>
     public static void OnUpdates(JsonData response)
     {
         if (response == null || !response.IsObject)
@@ -165,6 +165,10 @@ public class Core : MonoBehaviour
         if (currency)
         {
             MainMenu.SetCurrency();
+        }
+        if (response.ContainsKey("cars") && authData != null)
+        {
+            authData["cars"] = response["cars"];
         }
         if (response.ContainsKey("version"))
         {

@@ -41,6 +41,7 @@ public class MainMenu : UnityEngine.MonoBehaviour
 
         SetCurrency();
         GetUpdates();
+        StartCoroutine(CheckForAds());
     }
 
     static int loadForAds = 0;

@@ -2,7 +2,8 @@
  * A car shown in the hangar, the car lists and profiles. Built from {"b": body, "h": {slot key: part}}
  * with the parts from the bundles. The main preview is the car being edited: it spends the hangar's
  * part counts as it builds, highlights the slots a selected part fits, places the part in the slot
- * picked and serializes back to the same JSON.
+ * picked and serializes back to the same JSON; once built, the hangar shows its level and the parts
+ * left.
  */
 using System.Collections.Generic;
 using LitJson;
@@ -19,11 +20,11 @@ public class PreviewVehicle : VehicleBase
             Hangar.ResetDetailCounts();
         }
         constructed = false;
-        if (body)
+        foreach (Additional part in GetComponentsInChildren<Additional>(true))
         {
-            Destroy(body.gameObject);
-            body = null;
+            Destroy(part.gameObject);
         }
+        body = null;
         base.Construct(data, preload);
     }
 
@@ -55,6 +56,12 @@ public class PreviewVehicle : VehicleBase
         constructed = true;
         SetDirection(direction, true);
         base.OnConstructed();
+        if (mainPreviewCar)
+        {
+            CalcLevel();
+            Hangar.self.carLevel.text = level + " " + Localization.Get("lvl");
+            Hangar.RefreshDetails();
+        }
     }
 
     /// <summary>Finished when every required slot holds a part.</summary>

@@ -71,6 +71,7 @@ namespace GameServerStandIn
             Lab = JsonMapper.ToObject(File.ReadAllText(Path.Combine(bundles, "lab.json")))["lab"]["json"];
             Configs = JsonMapper.ToObject(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "configs.json")));
             RegisterAuth();
+            RegisterGarage();
         }
 
         async Task Loop()

@@ -42,6 +42,9 @@ public static class Scene
         Localization.currentLang = null;
         Core.authData = null;
         Core.sessionID = null;
+        Hangar.carEdited = false;
+        Hangar.SelectedCarID = null;
+        Hangar.currentDetails.Clear();
         Debug.errors.Clear();
         root = null;
     }
@@ -127,6 +130,28 @@ public static class Scene
         Get<LoginPanel>().Verify();
         StepUntil(() => Core.isAuthorized);
         Settle();
+    }
+
+    /// <summary>Booted, signed up and in the main menu with the hangar showing the first car.</summary>
+    public static GameServer SignedIn(string email = "player@example.com")
+    {
+        GameServer server = Start();
+        StepUntil(() => !Find("Overlay").activeSelf);
+        SignUp(server, email);
+        StepUntil(() => Hangar.self.editingVehicle.constructed);
+        return server;
+    }
+
+    /// <summary>A finger put down and lifted at a world point, as the touch screen reports it.</summary>
+    public static void Tap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Began });
+        Step();
+        Input.touches.Clear();
+        Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Ended });
+        Step();
+        Input.touches.Clear();
     }
 
     public static void Click(Component c) => UnityEngine.EventSystems.ExecuteEvents.Click(c.gameObject);

@@ -62,12 +62,12 @@ namespace VoxelBusters.NativePlugins
 		protected static void FinishRequest(BillingProduct[] products, string error) => DidFinishRequestForBillingProductsEvent?.Invoke(products, error);
 		protected static void FinishPurchase(BillingTransaction transaction) => DidFinishProductPurchaseEvent?.Invoke(transaction);
 
-		/// <summary>No store is reached: the request ends with an error, so the game shows its own prices.</summary>
-		public virtual void RequestForBillingProducts(BillingProduct[] _billingProducts) => FinishRequest(null, "store_unavailable");
+		/// <summary>No store is reached: the request ends, a frame later, with an error, so the game shows its own prices.</summary>
+		public virtual void RequestForBillingProducts(BillingProduct[] _billingProducts) => EngineLoop.AtEndOfFrame(() => FinishRequest(null, "store_unavailable"));
 		public virtual bool IsAvailable() => true;
-		/// <summary>Unpaid: every purchase ends FAILED.</summary>
-		public virtual void BuyProduct(BillingProduct _product) =>
-			FinishPurchase(new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.FAILED, null, "billing_unavailable"));
+		/// <summary>Unpaid: every purchase ends FAILED, a frame later.</summary>
+		public virtual void BuyProduct(BillingProduct _product) => EngineLoop.AtEndOfFrame(() =>
+			FinishPurchase(new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.FAILED, null, "billing_unavailable")));
 	}
 
 	public class UI : UnityEngine.MonoBehaviour

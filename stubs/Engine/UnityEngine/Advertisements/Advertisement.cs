@@ -14,13 +14,15 @@ namespace UnityEngine.Advertisements
 	public static class Advertisement
 	{
 		public static bool isInitialized { get; private set; }
-		public static bool isShowing { get; private set; }
+		/// <summary>How many ads were shown.</summary>
+		public static int shown { get; private set; }
 		public static void Initialize(string gameId) => Initialize(gameId, false);
 		public static void Initialize(string gameId, bool testMode) => isInitialized = true;
 		public static bool IsReady(string placementId = null) => isInitialized;
 		public static void Show(string placementId, ShowOptions showOptions)
 		{
 			if (!isInitialized) { showOptions?.resultCallback?.Invoke(ShowResult.Failed); return; }
+			shown++;
 			EngineLoop.AtEndOfFrame(() => showOptions?.resultCallback?.Invoke(ShowResult.Finished));
 		}
 	}
