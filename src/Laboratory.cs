@@ -156,7 +156,7 @@ public class Laboratory : MonoBehaviour, IAwakeable, IUpdateable
 
     public static bool IsResearchInProgress()
     {
-        return self.researchingDetail && self.researchingDetail.researched && self.researchingDetail.researchEndTime < Utils.GetTimeStamp();
+        return self.researchingDetail && self.researchingDetail.researched && self.researchingDetail.researchEndTime > Utils.GetTimeStamp();
     }
 
     #region Flags

@@ -4,6 +4,7 @@
  * is missed by the weapon's miss chance or the target's evasion, deals damage between damage and
  * maxDamage, critical by critChance, and shows its number.
  */
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Weapon : Additional
@@ -110,6 +111,19 @@ public class Weapon : Additional
     public virtual void OnHit(Vector3 position, float damage, bool isCrit, bool hasArmor, bool direct)
     {
         MakeFlyDamage(position, damage, isCrit, hasArmor && direct);
+    }
+
+    /// <summary>The part's stats with its damage and, when it can, its critical hits.</summary>
+    public override Dictionary<string, string> GetListOfParams()
+    {
+        Dictionary<string, string> res = base.GetListOfParams();
+        res.Add("damage", maxDamage > damage ? damage + "-" + maxDamage : damage.ToString());
+        if (critChance > 0)
+        {
+            res.Add("critChance", critChance.ToString());
+            res.Add("critMultiplier", critMultiplier.ToString());
+        }
+        return res;
     }
 
     /// <summary>Shows a miss at the weapon.</summary>

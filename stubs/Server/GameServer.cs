@@ -72,6 +72,7 @@ namespace GameServerStandIn
             Configs = JsonMapper.ToObject(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "configs.json")));
             RegisterAuth();
             RegisterGarage();
+            RegisterLab();
         }
 
         async Task Loop()

@@ -7,8 +7,6 @@ using Xunit;
 
 public class HangarTests
 {
-    static void Yes() => Scene.Get<ConfirmPanel>().Ok();
-
     [Fact]
     public void TheMainMenuSendsTheStateWelcomesOnceFollowsTheCurrencyAndOffersAnAdAfterReturns()
     {
@@ -56,7 +54,7 @@ public class HangarTests
             Assert.Equal("Buy a new car?", Scene.Message);
             Assert.Equal("10", Scene.Get<Text>("Confirm/Gold/Text").text);
             Assert.Equal("500", Scene.Get<Text>("Confirm/Silver/Text").text);
-            Yes();
+            Scene.Yes();
             Scene.StepUntil(() => Core.cars.Count == 2);
             Scene.Step(2);
             Assert.Equal(2, player.cars.Count);
@@ -75,12 +73,7 @@ public class HangarTests
             Player player = server.players[0];
             for (int i = 0; i < 3; i++) server.AddCar(player, server.Lab["start"]);
             player.cars[player.id + "_3"]["title"] = "Third";
-            Scene.Get<Profile>().Logout();
-            Scene.StepUntil(() => Scene.Find("Login").activeSelf && !Scene.Find("Overlay").activeSelf);
-            Scene.Type("Login/LogIn/Email", "player@example.com");
-            Scene.Type("Login/LogIn/Password", "secret");
-            Scene.Get<LoginPanel>().Login();
-            Scene.StepUntil(() => Core.isAuthorized && Hangar.self.editingVehicle.constructed);
+            Scene.Relogin();
 
             var scroll = Scene.Get<CarsScroll>();
             CarsScrollItem[] items = scroll.grid.GetComponentsInChildren<CarsScrollItem>(true);

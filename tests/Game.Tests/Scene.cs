@@ -142,6 +142,20 @@ public static class Scene
         return server;
     }
 
+    /// <summary>Logs out and in again by e-mail, so the game takes the server's state afresh.</summary>
+    public static void Relogin(string email = "player@example.com", string pass = "secret")
+    {
+        Get<Profile>().Logout();
+        StepUntil(() => root && Find("Login").activeSelf && !Find("Overlay").activeSelf);
+        Type("Login/LogIn/Email", email);
+        Type("Login/LogIn/Password", pass);
+        Get<LoginPanel>().Login();
+        StepUntil(() => Core.isAuthorized && Hangar.self.editingVehicle.constructed);
+        Step(2);
+    }
+
+    public static void Yes() => Get<ConfirmPanel>().Ok();
+
     /// <summary>A finger put down and lifted at a world point, as the touch screen reports it.</summary>
     public static void Tap(Vector3 world)
     {
