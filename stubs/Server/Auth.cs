@@ -89,6 +89,7 @@ namespace GameServerStandIn
             car["settings"] = Player.Obj();
             car["details"] = Player.Obj();
             car["purchases"] = Player.Obj();
+            car["purchases"]["flag"] = Configs["default_flag"];
             car["rating"] = Rating(car["car"]);
             car["mmr"] = (int)Configs["start_mmr"];
             car["wins"] = 0;

@@ -73,6 +73,7 @@ namespace GameServerStandIn
             RegisterAuth();
             RegisterGarage();
             RegisterLab();
+            RegisterProfile();
         }
 
         async Task Loop()
