@@ -129,14 +129,11 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         contact.messages.Add(msg);
         if (incoming)
         {
+            contact.unreadMessages++;
             if (ChatPanel.IsOpenWithUser(id))
             {
                 ChatPanel.AddMessage(msg);
                 contact.SetMessagesRead();
-            }
-            else
-            {
-                contact.unreadMessages++;
             }
         }
     }

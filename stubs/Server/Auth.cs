@@ -137,6 +137,8 @@ namespace GameServerStandIn
             r["gold"] = req.player.gold;
             r["silver"] = req.player.silver;
             r["version"] = GameVersion;
+            if (req.d.ContainsKey("chat")) r["chat"] = ChatCheck(req.player, req.d["chat"]);
+            r["messages"] = NewMessages(req.player);
             return r;
         }
     }

@@ -74,6 +74,7 @@ namespace GameServerStandIn
             RegisterGarage();
             RegisterLab();
             RegisterProfile();
+            RegisterChat();
         }
 
         async Task Loop()

@@ -74,7 +74,6 @@ public class ProfileTests
             File.WriteAllBytes(file, picture.EncodeToPNG());
             Environment.SetEnvironmentVariable("GAME_PICK_IMAGE", file);
             AvatarEditor editor = Scene.Get<AvatarEditor>();
-            editor.slider.onValueChanged.AddListener(editor.Scale);
             Profile profile = Scene.Get<Profile>();
             try
             {

@@ -120,7 +120,13 @@ namespace UnityEngine
 			Type t = v.GetType();
 			if (t.IsPrimitive || t.IsEnum || t.IsValueType) return v;
 			if (v is Object o) return map.TryGetValue(o, out var c) ? c : o;
-			if (v is Events.UnityEventBase) return Activator.CreateInstance(t);
+			if (v is Events.UnityEventBase ev)
+			{
+				var copy = (Events.UnityEventBase)Activator.CreateInstance(t);
+				foreach (var call in ev.m_PersistentCalls)
+					copy.m_PersistentCalls.Add(new Events.PersistentCall { target = (Object)CopyValue(call.target, map), method = call.method });
+				return copy;
+			}
 			if (v is Array a)
 			{
 				Array na = Array.CreateInstance(t.GetElementType(), a.Length);

@@ -375,7 +375,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static object Invoke(object target, MethodInfo m, object[] args)
+		public static object Invoke(object target, MethodInfo m, object[] args)
 		{
 			try
 			{

@@ -1,15 +1,37 @@
 // Stand-in for UnityEngine.Events: events with runtime listeners.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
+	/// <summary>A listener set in the scene (the Inspector's): a method, by name, of an object.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object target;
+		public string method;
+	}
+
 	public abstract class UnityEventBase
 	{
+		[SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		public abstract void RemoveAllListeners();
+		/// <summary>Runs the scene's listeners with the event's argument, when their method takes one.</summary>
+		protected void InvokePersistent(object[] args)
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+			{
+				if (!call.target) continue;
+				var m = call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+					.Where(x => x.Name == call.method).OrderByDescending(x => x.GetParameters().Length == args.Length).FirstOrDefault();
+				if (m == null) continue;
+				Messages.Invoke(call.target, m, m.GetParameters().Length == args.Length ? args : m.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray());
+			}
+		}
 	}
 
 	[Serializable]
@@ -21,6 +43,7 @@ namespace UnityEngine.Events
 		public override void RemoveAllListeners() => calls.Clear();
 		public void Invoke()
 		{
+			InvokePersistent(new object[0]);
 			foreach (var c in calls.ToArray())
 			{
 				try { c(); } catch (Exception e) { Debug.LogException(e); }
@@ -37,6 +60,7 @@ namespace UnityEngine.Events
 		public override void RemoveAllListeners() => calls.Clear();
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent(new object[] { arg0 });
 			foreach (var c in calls.ToArray())
 			{
 				try { c(arg0); } catch (Exception e) { Debug.LogException(e); }
