@@ -111,14 +111,6 @@ public class Core : MonoBehaviour
         Gui.Loading(false);
         Gui.ShowMenu(true);
         MainMenu.SetCurrency();
-        if (Hangar.self)
-        {
-            Hangar.self.Init();
-        }
-        else if (Profile.self)
-        {
-            Profile.Refresh();
-        }
         Instance.CancelInvoke("RequestUpdates");
         Instance.InvokeRepeating("RequestUpdates", GameSettings.FastUpdateDilation, GameSettings.FastUpdateDilation);
     }

@@ -75,6 +75,7 @@ namespace GameServerStandIn
             RegisterLab();
             RegisterProfile();
             RegisterChat();
+            RegisterBattles();
         }
 
         async Task Loop()

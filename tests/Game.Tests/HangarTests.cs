@@ -45,15 +45,15 @@ public class HangarTests
             Core.user["gold"] = 4;
             empty.OnClick();
             Assert.Equal("Not enough currency", Scene.Message);
-            Assert.Equal("6", Scene.Get<Text>("Confirm/Gold/Text").text);
-            Assert.False(Scene.Find("Confirm/Silver").activeSelf);
+            Assert.Equal("6", Scene.Get<Text>("Popups/Confirm/Gold/Text").text);
+            Assert.False(Scene.Find("Popups/Confirm/Silver").activeSelf);
             Scene.Get<ConfirmPanel>().Ok();
 
             Core.user["gold"] = 50;
             empty.OnClick();
             Assert.Equal("Buy a new car?", Scene.Message);
-            Assert.Equal("10", Scene.Get<Text>("Confirm/Gold/Text").text);
-            Assert.Equal("500", Scene.Get<Text>("Confirm/Silver/Text").text);
+            Assert.Equal("10", Scene.Get<Text>("Popups/Confirm/Gold/Text").text);
+            Assert.Equal("500", Scene.Get<Text>("Popups/Confirm/Silver/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Core.cars.Count == 2);
             Scene.Step(2);

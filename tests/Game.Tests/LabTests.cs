@@ -53,7 +53,7 @@ public class LabTests
             Core.user["silver"] = 1000;
             Item("wheel2").Research();
             Assert.Equal("Start the research?", Scene.Message);
-            Assert.Equal("40", Scene.Get<UnityEngine.UI.Text>("Confirm/Silver/Text").text);
+            Assert.Equal("40", Scene.Get<UnityEngine.UI.Text>("Popups/Confirm/Silver/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Hangar.currentDetails["wheel2"].researched);
             Assert.Equal(960, server.players[0].silver);
@@ -90,14 +90,14 @@ public class LabTests
         using (GameServer server = WithParts("gun2", "1-1-0"))
         {
             Item("gun").Buy();
-            Assert.Equal("60", Scene.Get<UnityEngine.UI.Text>("Confirm/Silver/Text").text);
+            Assert.Equal("60", Scene.Get<UnityEngine.UI.Text>("Popups/Confirm/Silver/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Hangar.currentDetails["gun"].count == 2);
             Assert.Equal("2", Item("gun").countText.text);
             Assert.Equal("2-1-0", server.players[0].cars["1_1"]["details"]["gun"].ToString());
 
             Item("gun2").Upgrade();
-            Assert.Equal("50", Scene.Get<UnityEngine.UI.Text>("Confirm/Silver/Text").text);
+            Assert.Equal("50", Scene.Get<UnityEngine.UI.Text>("Popups/Confirm/Silver/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Hangar.currentDetails["gun2"].level == 2);
             Assert.Equal("gun2_2", Hangar.currentDetails["gun2"].detailName);
@@ -111,7 +111,7 @@ public class LabTests
             Assert.Equal("2", sell.input.text);
             sell.Down();
             Scene.Get<LabDetailsPanel>().Sell();
-            Assert.Equal("30", Scene.Get<UnityEngine.UI.Text>("Confirm/Silver/Text").text);
+            Assert.Equal("30", Scene.Get<UnityEngine.UI.Text>("Popups/Confirm/Silver/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Hangar.currentDetails["gun"].count == 1);
             Assert.Equal(1000 - 60 - 50 + 30, server.players[0].silver);
@@ -156,7 +156,7 @@ public class LabTests
             Assert.Equal(2, dropdown.value);
 
             dropdown.value = 0;
-            Assert.Equal("1", Scene.Get<UnityEngine.UI.Text>("Confirm/Gold/Text").text);
+            Assert.Equal("1", Scene.Get<UnityEngine.UI.Text>("Popups/Confirm/Gold/Text").text);
             Scene.Yes();
             Scene.StepUntil(() => Hangar.currentCarPurchases["flag"].ToString() == "en");
             Assert.Equal("en", Hangar.self.editingVehicle.flag.spriteRenderer.sprite.name);

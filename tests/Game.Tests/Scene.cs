@@ -139,6 +139,8 @@ public static class Scene
         StepUntil(() => !Find("Overlay").activeSelf);
         SignUp(server, email);
         StepUntil(() => Hangar.self.editingVehicle.constructed);
+        Step(3);
+        StepUntil(() => Hangar.self.editingVehicle.constructed);
         return server;
     }
 
@@ -151,7 +153,8 @@ public static class Scene
         Type("Login/LogIn/Password", pass);
         Get<LoginPanel>().Login();
         StepUntil(() => Core.isAuthorized && Hangar.self.editingVehicle.constructed);
-        Step(2);
+        Step(3);
+        StepUntil(() => Hangar.self.editingVehicle.constructed);
     }
 
     public static void Yes() => Get<ConfirmPanel>().Ok();

@@ -223,10 +223,17 @@ public static class PhotonNetwork
 	public static bool LeaveRoom(bool becomeInactive = true)
 	{
 		if (room == null) return false;
+		Room leaving = room;
 		myRooms.Remove(room);
-		room = null;
-		others.Clear();
-		Later(() => { SendMonoMessage("OnLeftRoom"); if (connected) SendMonoMessage("OnConnectedToMaster"); });
+		// as in PUN, the room stays until the leave is done
+		Later(() =>
+		{
+			if (room != leaving) return;
+			room = null;
+			others.Clear();
+			SendMonoMessage("OnLeftRoom");
+			if (connected) SendMonoMessage("OnConnectedToMaster");
+		});
 		return true;
 	}
 
