@@ -76,6 +76,7 @@ namespace GameServerStandIn
             RegisterProfile();
             RegisterChat();
             RegisterBattles();
+            RegisterShop();
         }
 
         async Task Loop()
