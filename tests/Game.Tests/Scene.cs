@@ -21,8 +21,8 @@ public static class Scene
             string file = Path.Combine(AppContext.BaseDirectory, "Scenes", scene.name + ".json");
             if (File.Exists(file))
             {
-                var prefab = (GameObject)AssetLoader.Load(File.ReadAllText(file), scene.name, typeof(GameObject), n => Resources.Load(n, typeof(Object)));
-                root = Object.Instantiate(prefab);
+                var prefab = (GameObject)AssetLoader.Load(File.ReadAllText(file), scene.name, typeof(GameObject), n => Resources.Load(n, typeof(UnityEngine.Object)));
+                root = UnityEngine.Object.Instantiate(prefab);
                 root.name = scene.name;
             }
         };
@@ -83,6 +83,20 @@ public static class Scene
     {
         Transform t = path == null ? root.transform : root.transform.Find(path);
         return path == null ? t.GetComponentInChildren<T>(true) : t.GetComponent<T>();
+    }
+
+    /// <summary>A new object of the current scene, under the parent, with the component.</summary>
+    public static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component
+    {
+        return Object(name, parent, active).AddComponent<T>();
+    }
+
+    public static GameObject Object(string name, Transform parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent) go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        return go;
     }
 
     public static GameObject Find(string path) => root.transform.Find(path).gameObject;
