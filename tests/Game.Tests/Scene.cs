@@ -42,6 +42,9 @@ public static class Scene
         Localization.currentLang = null;
         Core.authData = null;
         Core.sessionID = null;
+        MatchController.testMode = MatchController.matchWithBot = MatchController.simulateEnemy = MatchController.isBattleScene = false;
+        GameVersion.SetVersion(0);
+        ((System.Collections.IList)typeof(PHP).GetField("currentRequests", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         Hangar.carEdited = false;
         Hangar.SelectedCarID = null;
         Hangar.currentDetails.Clear();
