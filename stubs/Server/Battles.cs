@@ -47,6 +47,7 @@ namespace GameServerStandIn
                 r["list"] = Bids(req, region);
                 return r;
             };
+            actions["game/win"] = Win;
             actions["game/get_list"] = req =>
             {
                 JsonData r = Ok();
@@ -98,6 +99,26 @@ namespace GameServerStandIn
             JsonData r = Ok();
             r["id"] = room.id;
             r["room"] = room.name;
+            return r;
+        }
+
+        /// <summary>A battle's result for the car: a win counts (against a bot apart) and earns the win silver; the
+        /// rating moves by the config's win or loss points.</summary>
+        JsonData Win(Request req)
+        {
+            string carId = Str(req.d, "car");
+            if (carId == null || !req.player.cars.ContainsKey(carId)) return Error("er_bad_request");
+            JsonData car = req.player.cars[carId];
+            bool win = req.d.ContainsKey("win") && (bool)req.d["win"], bot = req.d.ContainsKey("bot") && (bool)req.d["bot"];
+            int reward = win ? (int)Configs["configs"]["win_silver"] : 0;
+            if (win) car[bot ? "bot_wins" : "wins"] = (int)car[bot ? "bot_wins" : "wins"] + 1;
+            car["mmr"] = System.Math.Max(0, (int)car["mmr"] + (win ? (int)Configs["configs"]["mmr_win"] : -(int)Configs["configs"]["mmr_loose"]));
+            req.player.silver += reward;
+            JsonData r = Money(req.player);
+            r["wins"] = car["wins"];
+            r["bot_wins"] = car["bot_wins"];
+            r["mmr"] = car["mmr"];
+            r["reward"] = reward;
             return r;
         }
 
