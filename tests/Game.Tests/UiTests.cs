@@ -136,11 +136,14 @@ public class UiTests
             Scene.SignUp(server, "v@example.com");
             server.GameVersion = 2;
             MainMenu.GetUpdates();
-            Scene.Step();
-            Scene.StepUntil(() => !PHP.Contains(PHPAction.Updates));
-            var newer = Add<Text>("Version");
-            newer.gameObject.AddComponent<GameVersion>();
-            Scene.Step();
+            Text newer = null;
+            Scene.StepUntil(() =>
+            {
+                newer = Add<Text>("Version");
+                newer.gameObject.AddComponent<GameVersion>();
+                Scene.Step();
+                return newer.text != "v0.1";
+            });
             Assert.Equal("v0.1 / <color=#00FF00FF>v0.2</color>", newer.text);
 
             var meter = Add<FPSMeter>("Meter");
