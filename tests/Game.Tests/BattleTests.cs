@@ -119,4 +119,49 @@ public class BattleTests
             Assert.Equal("Hello!", driver.canvas.GetComponentInChildren<DriverSpeach>(true).text.text);
         }
     }
+
+    [Fact]
+    public void PeriodicDamageAfterTheDelayLowersTheHealthBarsUntilACarDies()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            GameSettings.Instance._timeBeforeDamage = 1;
+            GameSettings.Instance._timeDamageInterval = 0.5f;
+            GameSettings.Instance._periodicDamage = 30;
+            try
+            {
+                MatchController match = Enter(server, false);
+                ProgressBar bar = Scene.Get<ProgressBar>("Health1/Bar");
+                Scene.StepUntil(() => MatchController.ApplyDamageOverTime);
+                Scene.StepUntil(() => bar.Value < 100 && bar.Value > 0);
+                Scene.StepUntil(() => match.state == MatchState.Finished, 20);
+                Assert.Equal("defeat", match.resultText.phrase);
+                Assert.False(match.vehicles[0].isAlive);
+            }
+            finally
+            {
+                GameSettings.Instance._timeBeforeDamage = 60;
+                GameSettings.Instance._timeDamageInterval = 5;
+                GameSettings.Instance._periodicDamage = 10;
+            }
+        }
+    }
+
+    [Fact]
+    public void RammingWithTheBodyDamagesTheEnemyThroughItsArmourAndShowsTheNumber()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            MatchController match = Enter(server, false);
+            PlayerVehicle player = match.vehicles[0], dummy = match.vehicles[1];
+            player.rigidbody2D.velocity = new Vector2(-6, 0);
+            var hit = new Collision2D { collider = dummy.body.GetComponent<Collider2D>(), contacts = new[] { new ContactPoint2D { point = new Vector2(0, 0) } } };
+            player.body.gameObject.SendMessage("OnCollisionEnter2D", hit);
+            float health = dummy.body.currentAttributes[VehicleAttribute.Health];
+            Assert.Equal(100 - 7.5f * (1 - 0.3f / 1.3f), health, 3);
+            Assert.Contains(Object.FindObjectsOfType<FlyDamage>(), f => f.text.text == "8");
+            player.body.gameObject.SendMessage("OnCollisionEnter2D", hit);
+            Assert.Equal(health, dummy.body.currentAttributes[VehicleAttribute.Health]);
+        }
+    }
 }
