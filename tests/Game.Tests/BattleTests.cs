@@ -164,4 +164,36 @@ public class BattleTests
             Assert.Equal(health, dummy.body.currentAttributes[VehicleAttribute.Health]);
         }
     }
+
+    [Fact]
+    public void ARangedShotFliesHitsThroughArmourSticksToThePartOrMisses()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            MatchController match = Enter(server, false);
+            PlayerVehicle dummy = match.vehicles[1];
+            var gun = (Ranged)match.vehicles[0].body.FindPart("g");
+            gun.SetSliderValue(1);
+            gun.Action();
+            Projectile shot = System.Array.Find(Object.FindObjectsOfType<Projectile>(), p => p.gameObject.activeInHierarchy);
+            Vector3 start = shot.transform.position;
+            Scene.Step(5);
+            Assert.NotEqual(start, shot.transform.position);
+
+            Collider2D body = dummy.body.GetComponent<Collider2D>();
+            shot.SendMessage("OnTriggerEnter2D", body);
+            Assert.True(dummy.body.currentAttributes[VehicleAttribute.Health] < 100);
+            Assert.Equal(dummy.body.transform, shot.transform.parent);
+            Scene.Step();
+            Assert.Null(shot.GetComponent<Collider2D>());
+
+            Scene.Step(150);
+            gun.Action();
+            Projectile second = System.Array.Find(Object.FindObjectsOfType<Projectile>(), p => p.gameObject.activeInHierarchy && p != shot && p.GetComponent<Collider2D>());
+            var ground = Scene.Add<BoxCollider2D>("Ground");
+            second.SendMessage("OnTriggerEnter2D", (Collider2D)ground);
+            Assert.Contains(Object.FindObjectsOfType<FlyDamage>(), f => f.text.text == "miss");
+            Assert.Equal(ground.transform, second.transform.parent);
+        }
+    }
 }
