@@ -193,8 +193,7 @@ namespace GameServerStandIn
 
         public void Dispose()
         {
-            listener.Stop();
-            listener.Close();
+            listener.Abort();
         }
     }
 }

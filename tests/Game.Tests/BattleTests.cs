@@ -196,4 +196,29 @@ public class BattleTests
             Assert.Equal(ground.transform, second.transform.parent);
         }
     }
+
+    [Fact]
+    public void AMeleeSwingsByRotationDamagesOnContactOnce()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            var car = server.players[0].cars["1_1"];
+            car["details"]["saw"] = "1-1-0";
+            car["car"]["h"]["g"] = "saw";
+            Scene.Relogin();
+            MatchController match = Enter(server, false);
+            var saw = (Melee)match.vehicles[0].body.FindPart("g");
+            WeaponControl control = match.controlsContainer.GetComponentInChildren<WeaponControl>(true);
+            control.Down();
+            control.Up();
+            Scene.Step(2);
+            Assert.True(saw.currentAngle > saw.minAngle && saw.currentAngle < saw.maxAngle);
+            Collider2D enemy = match.vehicles[1].body.GetComponent<Collider2D>();
+            saw.gameObject.SendMessage("OnTriggerEnter2D", enemy);
+            float health = match.vehicles[1].body.currentAttributes[VehicleAttribute.Health];
+            Assert.Equal(100 - 15 * (1 - 0.3f / 1.3f), health, 3);
+            saw.gameObject.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(health, match.vehicles[1].body.currentAttributes[VehicleAttribute.Health]);
+        }
+    }
 }

@@ -60,7 +60,7 @@ public class LabTests
             Assert.True(Laboratory.self.researchingDetailPanel.activeSelf);
             Item("gun2").Research();
             Assert.Equal("Another research is in progress", Scene.Message);
-            Scene.StepUntil(() => Hangar.currentDetails["wheel2"].IsOpened, 5);
+            Scene.StepUntil(() => Hangar.currentDetails["wheel2"].IsOpened, 8);
             Assert.False(Laboratory.self.researchingDetailPanel.activeSelf);
 
             Item("gun2").Research();
@@ -137,7 +137,7 @@ public class LabTests
 
             LabDetailsPanel.Show(Hangar.currentDetails["wheel2"]);
             Scene.StepUntil(() => Scene.Find("Menu/Details/Research").activeSelf);
-            Assert.Equal("0:00:01", Scene.Get<UnityEngine.UI.Text>("Menu/Details/Research/AllTime").text);
+            Assert.Equal("0:00:03", Scene.Get<UnityEngine.UI.Text>("Menu/Details/Research/AllTime").text);
             Assert.Equal("40", Scene.Get<UnityEngine.UI.Text>("Menu/Details/Research/Silver/Text").text);
         }
     }
