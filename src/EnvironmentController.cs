@@ -72,6 +72,7 @@ public class EnvironmentController : MonoBehaviour
     {
         if (self)
         {
+            self.isFX = state;
             foreach (KeyValuePair<ParallaxRepeater, Dictionary<int, ParallaxRepeater>> item in self.rapeaters)
             {
                 foreach (KeyValuePair<int, ParallaxRepeater> fxes in item.Value)

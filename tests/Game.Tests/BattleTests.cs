@@ -18,6 +18,30 @@ public class BattleTests
         return match;
     }
 
+    /// <summary>Puts parts (slot, part, slot, part…) on the player's car and signs in again so the hangar has them.</summary>
+    static void Equip(GameServer server, params string[] slotsAndParts)
+    {
+        var car = server.players[0].cars["1_1"];
+        for (int i = 0; i < slotsAndParts.Length; i += 2)
+        {
+            car["details"][slotsAndParts[i + 1]] = "1-1-0";
+            car["car"]["h"][slotsAndParts[i]] = slotsAndParts[i + 1];
+        }
+        Scene.Relogin();
+    }
+
+    /// <summary>The control the match gave a part, found by the part's icon.</summary>
+    static WeaponControl Control(MatchController match, string part) =>
+        match.controlsContainer.GetComponentsInChildren<WeaponControl>(true).Single(c => c.icon.sprite && c.icon.sprite.name == "ic_" + part);
+
+    static void Press(WeaponControl control)
+    {
+        control.Down();
+        control.Up();
+    }
+
+    static float Health(Additional part) => part.currentAttributes[VehicleAttribute.Health];
+
     [Fact]
     public void ATestDriveBuildsBothCarsGivesTheControlsRunsToAResultAndLeaves()
     {
@@ -77,7 +101,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void DrivingMovesByThePartsSpeedLimitedByAHoldAndFasterWithABoost()
+    public void DrivingMovesByThePartsSpeedBackwardSlowerAndLimited()
     {
         using (GameServer server = Scene.SignedIn())
         {
@@ -91,12 +115,28 @@ public class BattleTests
             car.LimitMaxSpeed(3);
             Assert.Equal(3, car.rigidbody2D.velocity.x, 3);
             car.LimitMaxSpeed();
-            var boost = new GameObject("Boost").AddComponent<ExhaustBase>();
-            boost.acceleration = 0.5f;
-            car.AddMod(boost);
-            Assert.Equal(10.5f, car.rigidbody2D.velocity.x, 3);
             car.MoveInDirection(0);
             Assert.Equal(0, car.rigidbody2D.velocity.x);
+        }
+    }
+
+    [Fact]
+    public void TheExhaustsControlBoostsTheSpeedForItsDurationWithSmoke()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "e", "exhaust");
+            MatchController match = Enter(server, false);
+            PlayerVehicle car = match.vehicles[0];
+            var exhaust = (ExhaustBase)car.body.FindPart("e");
+            Assert.False(exhaust.particles[0].gameObject.activeSelf);
+            car.MoveInDirection(car.Forward);
+            Press(Control(match, "exhaust"));
+            Assert.Equal(-15, car.rigidbody2D.velocity.x, 3);
+            Assert.True(exhaust.particles[0].gameObject.activeSelf);
+            Scene.Step(55);
+            Assert.Equal(-10, car.rigidbody2D.velocity.x, 3);
+            Assert.False(exhaust.particles[0].gameObject.activeSelf);
         }
     }
 
@@ -202,10 +242,7 @@ public class BattleTests
     {
         using (GameServer server = Scene.SignedIn())
         {
-            var car = server.players[0].cars["1_1"];
-            car["details"]["saw"] = "1-1-0";
-            car["car"]["h"]["g"] = "saw";
-            Scene.Relogin();
+            Equip(server, "g", "saw");
             MatchController match = Enter(server, false);
             var saw = (Melee)match.vehicles[0].body.FindPart("g");
             WeaponControl control = match.controlsContainer.GetComponentInChildren<WeaponControl>(true);
@@ -219,6 +256,210 @@ public class BattleTests
             Assert.Equal(100 - 15 * (1 - 0.3f / 1.3f), health, 3);
             saw.gameObject.SendMessage("OnTriggerEnter2D", enemy);
             Assert.Equal(health, match.vehicles[1].body.currentAttributes[VehicleAttribute.Health]);
+        }
+    }
+
+    [Fact]
+    public void ABombExplodesAfterItsDelayDamagingEachPartInItsRadiusOnceAShieldByItsArmour()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "bomb", "m", "shield");
+            MatchController match = Enter(server, false);
+            PlayerVehicle player = match.vehicles[0], dummy = match.vehicles[1];
+            Press(Control(match, "bomb"));
+            BombProjectile bomb = System.Array.Find(Object.FindObjectsOfType<BombProjectile>(), b => b.gameObject.activeInHierarchy && b.transform.parent == null);
+            bomb.transform.position = dummy.body.transform.position;
+            var ground = Scene.Add<BoxCollider2D>("Ground");
+            bomb.SendMessage("OnTriggerEnter2D", (Collider2D)ground);
+            Additional shield = dummy.body.FindPart("m");
+            Assert.Equal(100, Health(dummy.body));
+            Scene.StepUntil(() => !bomb);
+            Assert.Equal(100 - 20 * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+            Assert.Equal(60 - 20 * (1 - 0.48f / 1.48f), Health(shield), 3);
+            Assert.Equal(100, Health(player.body));
+        }
+    }
+
+    [Fact]
+    public void AHarpoonHoldsTheEnemyOnItsChainDamagesWhilePullingBackAndLetsGo()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "garpun");
+            MatchController match = Enter(server, false);
+            PlayerVehicle player = match.vehicles[0], dummy = match.vehicles[1];
+            Press(Control(match, "garpun"));
+            GarpunProjectile hook = System.Array.Find(Object.FindObjectsOfType<GarpunProjectile>(), h => h.transform.parent == null);
+            Vector3 start = hook.transform.position;
+            Scene.Step(3);
+            Assert.NotEqual(start, hook.transform.position);
+            Additional wheel = dummy.body.FindPart("w1");
+            hook.SendMessage("OnTriggerEnter2D", wheel.GetComponent<Collider2D>());
+            float hit = Health(wheel);
+            Assert.Equal(30 - 6 * (1 - 0.12f / 1.12f), hit, 3);
+            Assert.Equal(wheel.transform, hook.transform.parent);
+            player.MoveInDirection(player.Backward);
+            Assert.Equal(0, player.rigidbody2D.velocity.x);
+            Scene.Step(50);
+            Assert.True(Health(wheel) < hit);
+            Scene.Step(150);
+            Assert.Equal(7, player.rigidbody2D.velocity.x, 3);
+            float released = Health(wheel);
+            Scene.Step(50);
+            Assert.Equal(released, Health(wheel));
+        }
+    }
+
+    [Fact]
+    public void ACutterUsedKnocksTheEnemyUpAndDamagesItOnceOnContact()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "podsekatel");
+            MatchController match = Enter(server, false);
+            PlayerVehicle dummy = match.vehicles[1];
+            GameObject cutter = match.vehicles[0].body.FindPart("g").gameObject;
+            Collider2D enemy = dummy.body.GetComponent<Collider2D>();
+            cutter.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100, Health(dummy.body));
+            Press(Control(match, "podsekatel"));
+            cutter.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 12 * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+            Assert.True(dummy.rigidbody2D.velocity.y > 0);
+            cutter.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 12 * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+        }
+    }
+
+    [Fact]
+    public void ARocketPushesTheCarForwardWithItsFlameOncePerReload()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "r", "rocket");
+            MatchController match = Enter(server, false);
+            PlayerVehicle car = match.vehicles[0];
+            var rocket = (Rocket)car.body.FindPart("r");
+            WeaponControl control = Control(match, "rocket");
+            Press(control);
+            Assert.Equal(-8 / car.rigidbody2D.mass, car.rigidbody2D.velocity.x, 3);
+            Assert.True(rocket.fx.activeSelf);
+            Scene.Step(30);
+            Assert.False(rocket.fx.activeSelf);
+            Press(control);
+            Assert.Equal(-8 / car.rigidbody2D.mass, car.rigidbody2D.velocity.x, 3);
+        }
+    }
+
+    [Fact]
+    public void ACopterLiftsTheCarUntilStoppedAndReloadsSoonerWhenStoppedEarly()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "copter");
+            MatchController match = Enter(server, false);
+            PlayerVehicle car = match.vehicles[0];
+            var copter = (Copter)car.body.FindPart("g");
+            WeaponControl control = Control(match, "copter");
+            Press(control);
+            Scene.Step(5);
+            Assert.True(car.rigidbody2D.velocity.y > 0);
+            Assert.True(copter.animator.GetBool("Active"));
+            Press(control);
+            Assert.False(copter.animator.GetBool("Active"));
+            float lift = car.rigidbody2D.velocity.y;
+            Scene.Step(5);
+            Assert.Equal(lift, car.rigidbody2D.velocity.y);
+            Scene.Step(15);
+            Assert.Equal(0, copter.GetReloadingTime());
+        }
+    }
+
+    [Fact]
+    public void TheJumpButtonLiftsTheCarByTheJumpersHeightAfterItsDelayAndLandsIt()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "j", "jumper");
+            MatchController match = Enter(server, false);
+            PlayerVehicle car = match.vehicles[0];
+            Assert.True(match.jumpButton.gameObject.activeSelf);
+            float y = car.transform.position.y;
+            match.jumpButton.Action();
+            Scene.Step(5);
+            Assert.Equal(y, car.transform.position.y);
+            Scene.StepUntil(() => car.transform.position.y > y + 1);
+            Assert.True(car.rigidbody2D.isKinematic);
+            Scene.StepUntil(() => !car.rigidbody2D.isKinematic);
+            Assert.Equal(y + 2, car.transform.position.y, 3);
+            Assert.True(match.jumpButton.reload.fillAmount > 0);
+        }
+    }
+
+    [Fact]
+    public void AMechanismArmIsSteeredByItsControlAndATapFiresTheWeaponItCarries()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "mech", "g-g", "gun");
+            MatchController match = Enter(server, false);
+            var mech = (MechanismBase)match.vehicles[0].body.FindPart("g");
+            Additional gun = match.vehicles[0].body.FindPart("g-g");
+            MechControl control = match.controlsContainer.GetComponentInChildren<MechControl>(true);
+            Scene.Step();
+            Vector3 centre = Camera.main.WorldToScreenPoint(control.transform.position);
+            control.Down();
+            control.OnDrag(new UnityEngine.EventSystems.PointerEventData { position = new Vector2(centre.x - 50, centre.y - 50) });
+            control.Up();
+            Scene.Step(30);
+            Assert.Equal(26.36f, mech.rotatable.localRotation.eulerAngles.z, 1);
+            Assert.Equal(-1, mech.extendable.localPosition.x, 2);
+            Assert.Equal(0, gun.GetReloadingTime());
+            control.Down();
+            control.Up();
+            Assert.True(gun.GetReloadingTime() > 0);
+            Scene.Step();
+            Assert.True(control.reload.fillAmount > 0);
+        }
+    }
+
+    [Fact]
+    public void TheBotWithAMeleeDrivesCloseAfterADelayAndSwingsIt()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "m", "saw");
+            MatchController match = Enter(server, true);
+            PlayerVehicle bot = match.vehicles[1];
+            var saw = (Melee)bot.body.FindPart("m");
+            Scene.StepUntil(() => bot.currentMovingDirection == bot.Forward, 20);
+            Assert.Equal(0, saw.GetReloadingTime());
+            bot.transform.position = new Vector3(1.5f, 0, 0);
+            Scene.StepUntil(() => saw.GetReloadingTime() > 0);
+        }
+    }
+
+    [Fact]
+    public void TheCameraFramesBothCarsTheBackgroundRepeatsAroundItAndTheFxSettingSwitchesIt()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            MatchController match = Enter(server, false);
+            CameraController camera = CameraController.self;
+            Scene.Step();
+            Assert.Equal(0, camera.transform.position.x, 3);
+            Assert.Equal(14, camera.size, 2);
+            GameObject background = Scene.Find("Environment");
+            Assert.All(background.GetComponentsInChildren<ParallaxRepeater>(true), h => Assert.True(h.fx[0].activeSelf));
+            Scene.Add<SettingsMenu>("Settings").SetFX(false);
+            match.vehicles[0].transform.position = new Vector3(25, 0, 0);
+            Scene.Step();
+            Assert.Equal(10, camera.transform.position.x, 3);
+            Assert.Equal(30, camera.size, 2);
+            ParallaxRepeater[] hills = background.GetComponentsInChildren<ParallaxRepeater>(true);
+            Assert.Contains(hills, h => h.transform.position.x == 40);
+            Assert.All(hills, h => Assert.False(h.fx[0].activeSelf));
         }
     }
 }

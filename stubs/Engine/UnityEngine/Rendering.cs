@@ -54,16 +54,20 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		float UnitsPerPixel => orthographicSize * 2 / Screen.height;
+		public float fieldOfView { get; set; } = 60;
+		/// <summary>World units a pixel spans at a depth: fixed when orthographic, growing with the depth in perspective.</summary>
+		float UnitsPerPixel(float depth) => (orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * Math.PI / 360)) * 2 / Screen.height;
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
 			Vector3 c = transform.position;
-			return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, p.z + c.z);
+			float u = UnitsPerPixel(p.z);
+			return new Vector3(c.x + (p.x - Screen.width / 2f) * u, c.y + (p.y - Screen.height / 2f) * u, p.z + c.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p)
 		{
 			Vector3 c = transform.position;
-			return new Vector3((p.x - c.x) / UnitsPerPixel + Screen.width / 2f, (p.y - c.y) / UnitsPerPixel + Screen.height / 2f, p.z - c.z);
+			float u = UnitsPerPixel(p.z - c.z);
+			return new Vector3((p.x - c.x) / u + Screen.width / 2f, (p.y - c.y) / u + Screen.height / 2f, p.z - c.z);
 		}
 	}
 
