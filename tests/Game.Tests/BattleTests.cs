@@ -91,6 +91,12 @@ public class BattleTests
             Additional gun = bot.body.FindPart("g");
             Scene.StepUntil(() => gun.GetReloadingTime() > 0, 20);
             Assert.Contains(Object.FindObjectsOfType<Projectile>(), p => p.name.StartsWith("Bullet"));
+            bot.transform.position = new Vector3(1, 0, 0);
+            Scene.Step();
+            Assert.Equal(bot.Backward, bot.currentMovingDirection);
+            bot.transform.position = new Vector3(-20, 0, 0);
+            Scene.Step();
+            Assert.Equal(bot.Forward, bot.currentMovingDirection);
 
             match.vehicles[0].body.ApplyDamage(500);
             Scene.StepUntil(() => match.rewardText.text != "");
@@ -256,6 +262,87 @@ public class BattleTests
             Assert.Equal(100 - 15 * (1 - 0.3f / 1.3f), health, 3);
             saw.gameObject.SendMessage("OnTriggerEnter2D", enemy);
             Assert.Equal(health, match.vehicles[1].body.currentAttributes[VehicleAttribute.Health]);
+        }
+    }
+
+    [Fact]
+    public void AnAnimatedMeleeSwingsOnItsControlHitsOnceAndShowsAMissWhenASwingEndsEmpty()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "g", "axe");
+            MatchController match = Enter(server, false);
+            PlayerVehicle dummy = match.vehicles[1];
+            var axe = (Melee)match.vehicles[0].body.FindPart("g");
+            WeaponControl control = Control(match, "axe");
+            Press(control);
+            Assert.True(axe.animator.GetBool("Shot"));
+            Assert.Equal(2, axe.animator.GetFloat("Speed"));
+            Collider2D enemy = dummy.body.GetComponent<Collider2D>();
+            axe.gameObject.SendMessage("OnTriggerEnter2D", enemy);
+            axe.gameObject.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 10 * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+            Scene.Step(15);
+            Assert.True(axe.animator.GetBool("Reverse"));
+            Assert.DoesNotContain(Object.FindObjectsOfType<FlyDamage>(), f => f.text.text == "miss");
+
+            Scene.Step(30);
+            Press(control);
+            axe.animator.Play("Attack");
+            Scene.Step();
+            axe.animator.Play("Idle");
+            Scene.Step();
+            Assert.Contains(Object.FindObjectsOfType<FlyDamage>(), f => f.text.text == "miss");
+        }
+    }
+
+    [Fact]
+    public void ARamDamagesByTheCarsSpeedTowardsTheEnemyAndNotWhenBackingIntoIt()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            Equip(server, "m", "ram");
+            MatchController match = Enter(server, false);
+            PlayerVehicle player = match.vehicles[0], dummy = match.vehicles[1];
+            Assert.Single(match.controlsContainer.GetComponentsInChildren<WeaponControl>(true));
+            GameObject ram = player.body.FindPart("m").gameObject;
+            Collider2D enemy = dummy.body.GetComponent<Collider2D>();
+            void Drive(float perFrame)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    player.transform.position += new Vector3(perFrame, 0, 0);
+                    Scene.Step();
+                }
+            }
+            Drive(0.12f);
+            ram.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100, Health(dummy.body));
+            Drive(-0.12f);
+            ram.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 12.5f * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+            ram.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 12.5f * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+        }
+    }
+
+    [Fact]
+    public void ADestroyedPartFallsOffAndItsControlGoesWhileTheCarLivesOn()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            MatchController match = Enter(server, false);
+            PlayerVehicle player = match.vehicles[0];
+            Additional gun = player.body.FindPart("g");
+            WeaponControl control = Control(match, "gun");
+            gun.ApplyDamage(100);
+            Assert.False(gun.isAlive);
+            Assert.Null(gun.transform.parent);
+            Assert.Null(player.body.FindPart("g"));
+            Scene.Step();
+            Assert.False(control.gameObject.activeSelf);
+            Assert.True(player.isAlive);
+            Assert.Equal(MatchState.InProgress, match.state);
         }
     }
 
