@@ -43,6 +43,7 @@ public static class Scene
         Core.authData = null;
         Core.sessionID = null;
         MatchController.testMode = MatchController.matchWithBot = MatchController.simulateEnemy = MatchController.isBattleScene = false;
+        CameraController.self = null;
         GameVersion.SetVersion(0);
         ((System.Collections.IList)typeof(PHP).GetField("currentRequests", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         Hangar.carEdited = false;

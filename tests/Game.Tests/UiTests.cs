@@ -19,6 +19,7 @@ public class UiTests
             PlayerPrefs.SetInt("sounds", 0);
             var env = Scene.Add<EnvironmentController>("Environment", null, false);
             var layer = Scene.Add<ParallaxRepeater>("Layer", env.transform);
+            layer.width = 10;
             layer.fx = new[] { Scene.Object("Fx", layer.transform) };
             env.parallaxObjects = new System.Collections.Generic.List<ParallaxRepeater> { layer };
             env.gameObject.SetActive(true);
