@@ -30,14 +30,6 @@ public class AdminVehicle : VehicleBase
         ConstructBody(bodyPrefab);
     }
 
-    protected override void ConstructBody(BodyBase bodyObject)
-    {
-        if (!bodyObject) return;
-        partsCount = 0;
-        body = Utils.Instantiate(bodyObject, transform, true, true, false);
-        body.Construct(this);
-    }
-
     protected override void OnConstructed()
     {
         if (!this) return;

@@ -41,15 +41,9 @@ public class PlayerVehicle : VehicleBase
 
     protected override void ConstructBody(BodyBase bodyObject)
     {
-        if (!this || !bodyObject)
-        {
-            return;
-        }
-        partsCount = 0;
         wheels.Clear();
         mechSuspensions.Clear();
-        body = Utils.Instantiate(bodyObject, transform, true, true, false);
-        body.Construct(this);
+        base.ConstructBody(bodyObject);
     }
 
     protected override void OnConstructed()

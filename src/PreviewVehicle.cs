@@ -39,17 +39,6 @@ public class PreviewVehicle : VehicleBase
         BundlesManager.Load<BodyBase>(bodyName, ConstructBody);
     }
 
-    protected override void ConstructBody(BodyBase bodyObject)
-    {
-        if (!this || !bodyObject)
-        {
-            return;
-        }
-        partsCount = 0;
-        body = Utils.Instantiate(bodyObject, transform, true, true, false);
-        body.Construct(this);
-    }
-
     protected override void OnConstructed()
     {
         if (!this) return;

@@ -95,9 +95,16 @@ public class VehicleBase : Photon.MonoBehaviour
         OnConstructed();
     }
 
+    /// <summary>Puts a copy of the body prefab under the car and builds it with its parts.</summary>
     protected virtual void ConstructBody(BodyBase bodyObject)
     {
-
+        if (!this || !bodyObject)
+        {
+            return;
+        }
+        partsCount = 0;
+        body = Utils.Instantiate(bodyObject, transform, true, true, false);
+        body.Construct(this);
     }
 
     protected virtual void OnConstructed()

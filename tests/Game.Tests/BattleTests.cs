@@ -212,16 +212,21 @@ public class BattleTests
     }
 
     [Fact]
-    public void ARangedShotFliesHitsThroughArmourSticksToThePartOrMisses()
+    public void ARangedShotAimedByTheSliderFliesHitsThroughArmourSticksToThePartOrMisses()
     {
         using (GameServer server = Scene.SignedIn())
         {
             MatchController match = Enter(server, false);
             PlayerVehicle dummy = match.vehicles[1];
             var gun = (Ranged)match.vehicles[0].body.FindPart("g");
-            gun.SetSliderValue(1);
+            WeaponControl control = Control(match, "gun");
+            control.Down();
+            control.OnValue(1);
+            control.Up();
+            Assert.Equal(0, gun.GetReloadingTime());
             gun.Action();
             Projectile shot = System.Array.Find(Object.FindObjectsOfType<Projectile>(), p => p.gameObject.activeInHierarchy);
+            Assert.Equal(20, shot.force);
             Vector3 start = shot.transform.position;
             Scene.Step(5);
             Assert.NotEqual(start, shot.transform.position);
