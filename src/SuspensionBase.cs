@@ -1,5 +1,6 @@
 /*
- * A suspension part: it carries a wheel in its slot and sits forward, backward or anywhere.
+ * A suspension part: it carries a wheel in its slot and sits forward, backward or anywhere. In battle
+ * the wheel is joined to the car where its slot is, and drives with the car's other wheels.
  */
 using UnityEngine;
 
@@ -10,4 +11,25 @@ public class SuspensionBase : Additional
 
     [HideInInspector]
     public WheelBase wheel;
+
+    public override void OnChildrenLoaded(BodySlot childSlot)
+    {
+        WheelBase child = childSlot ? childSlot.additional as WheelBase : null;
+        if (child && !vehicle.vPreview)
+        {
+            wheel = child;
+            wheel.joint = vehicle.gameObject.AddComponent<WheelJoint2D>();
+            wheel.joint.anchor = vehicle.transform.InverseTransformPoint(childSlot.transform.position);
+            wheel.joint.connectedBody = wheel.GetComponent<Rigidbody2D>();
+            if (vehicle.vPlayer)
+            {
+                vehicle.vPlayer.wheels.Add(wheel.joint);
+            }
+            else if (vehicle.vAdmin)
+            {
+                vehicle.vAdmin.wheels.Add(wheel.joint);
+            }
+        }
+        base.OnChildrenLoaded(childSlot);
+    }
 }

@@ -24,7 +24,7 @@ public class BattleTests
         var car = server.players[0].cars["1_1"];
         for (int i = 0; i < slotsAndParts.Length; i += 2)
         {
-            car["details"][slotsAndParts[i + 1]] = "1-1-0";
+            if (!car["details"].ContainsKey(slotsAndParts[i + 1])) car["details"][slotsAndParts[i + 1]] = "1-1-0";
             car["car"]["h"][slotsAndParts[i]] = slotsAndParts[i + 1];
         }
         Scene.Relogin();
@@ -348,6 +348,34 @@ public class BattleTests
             Assert.False(control.gameObject.activeSelf);
             Assert.True(player.isAlive);
             Assert.Equal(MatchState.InProgress, match.state);
+        }
+    }
+
+    [Fact]
+    public void AMechanismSuspensionGetsTheCarsSliderControlThatRaisesItsLegsOverTime()
+    {
+        using (GameServer server = Scene.SignedIn())
+        {
+            var owned = server.players[0].cars["1_1"];
+            owned["car"]["b"] = "body2";
+            owned["details"]["body2"] = "1-1-0";
+            owned["details"]["mechsusp"] = owned["details"]["wheel"] = "2-1-0";
+            Equip(server, "s1", "mechsusp", "s1-w", "wheel", "s2", "mechsusp", "s2-w", "wheel");
+            MatchController match = Enter(server, false);
+            PlayerVehicle car = match.vehicles[0];
+            Assert.Equal(2, car.mechSuspensions.Count);
+            Assert.Equal(2, car.wheels.Count);
+            WeaponControl control = Control(match, "mechsusp");
+            control.Down();
+            control.OnValue(0.5f);
+            control.Up();
+            Scene.Step(5);
+            AnimatorStateInfo legs = car.mechSuspensions[0].animator.GetCurrentAnimatorStateInfo(0);
+            Assert.True(legs.IsName("Idle"));
+            Assert.Equal(0.1f, legs.normalizedTime, 3);
+            Scene.StepUntil(() => car.mechSuspensions[1].animator.GetCurrentAnimatorStateInfo(0).normalizedTime == 0.5f);
+            car.MoveInDirection(car.Forward);
+            Assert.True(car.wheels.All(w => w.useMotor && w.motor.motorSpeed == -10));
         }
     }
 

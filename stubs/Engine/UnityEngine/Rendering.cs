@@ -98,6 +98,7 @@ namespace UnityEngine
 		public List<string> layers = new List<string> { "Base Layer" };
 		public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 		public readonly Dictionary<int, int> states = new Dictionary<int, int>();
+		readonly Dictionary<int, float> times = new Dictionary<int, float>();
 		public float speed { get; set; } = 1;
 		/// <summary>A stable hash of the name, the same for a state played and one asked for.</summary>
 		public static int StringToHash(string name)
@@ -111,7 +112,11 @@ namespace UnityEngine
 		}
 		public int GetLayerIndex(string layerName) => layers.IndexOf(layerName);
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => states[Math.Max(layer, 0)] = stateNameHash;
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		{
+			states[Math.Max(layer, 0)] = stateNameHash;
+			times[Math.Max(layer, 0)] = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
+		}
 		public void SetTrigger(string name) => parameters[name] = true;
 		public void ResetTrigger(string name) => parameters.Remove(name);
 		public void SetBool(string name, bool value) => parameters[name] = value;
@@ -120,7 +125,7 @@ namespace UnityEngine
 		public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
 		public void SetInteger(string name, int value) => parameters[name] = value;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-			new AnimatorStateInfo { shortNameHash = states.TryGetValue(Math.Max(layerIndex, 0), out int h) ? h : 0 };
+			new AnimatorStateInfo { shortNameHash = states.TryGetValue(Math.Max(layerIndex, 0), out int h) ? h : 0, normalizedTime = times.TryGetValue(Math.Max(layerIndex, 0), out float t) ? t : 0 };
 	}
 
 	public class AudioSource : Behaviour
