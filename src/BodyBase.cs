@@ -42,20 +42,13 @@ public class BodyBase : Additional
                 }
 				else
 				{
-					wheel.joint = vehicle.gameObject.AddComponent<WheelJoint2D>();
-					wheel.joint.anchor = wheel.transform.localPosition;
-					wheel.joint.connectedBody = wheel.GetComponent<Rigidbody2D>();
+					wheel.JoinTo(wheel.transform.localPosition);
 
 					var suspension = new JointSuspension2D();
 					suspension.dampingRatio = 0.4f;
 					suspension.frequency = 7f;
 					suspension.angle = (vehicle.direction == VehicleOrientation.Right ^ childSlot.position == PositionType.Forward ? 125 : -125);
 					wheel.joint.suspension = suspension;
-
-					if (vehicle.vPlayer)
-						vehicle.vPlayer.wheels.Add(wheel.joint);
-					else if (vehicle.vAdmin)
-						vehicle.vAdmin.wheels.Add(wheel.joint);
 				}
 			}
 		}

@@ -18,17 +18,7 @@ public class SuspensionBase : Additional
         if (child && !vehicle.vPreview)
         {
             wheel = child;
-            wheel.joint = vehicle.gameObject.AddComponent<WheelJoint2D>();
-            wheel.joint.anchor = vehicle.transform.InverseTransformPoint(childSlot.transform.position);
-            wheel.joint.connectedBody = wheel.GetComponent<Rigidbody2D>();
-            if (vehicle.vPlayer)
-            {
-                vehicle.vPlayer.wheels.Add(wheel.joint);
-            }
-            else if (vehicle.vAdmin)
-            {
-                vehicle.vAdmin.wheels.Add(wheel.joint);
-            }
+            wheel.JoinTo(vehicle.transform.InverseTransformPoint(childSlot.transform.position));
         }
         base.OnChildrenLoaded(childSlot);
     }

@@ -15,6 +15,18 @@ public class WheelBase : Additional
     [HideInInspector]
     public WheelJoint2D joint;
 
+    /// <summary>Joins the wheel to the car at the anchor, one of the wheels the car's motor drives.</summary>
+    public void JoinTo(Vector2 anchor)
+    {
+        joint = vehicle.gameObject.AddComponent<WheelJoint2D>();
+        joint.anchor = anchor;
+        joint.connectedBody = GetComponent<Rigidbody2D>();
+        if (vehicle.vPlayer)
+            vehicle.vPlayer.wheels.Add(joint);
+        else if (vehicle.vAdmin)
+            vehicle.vAdmin.wheels.Add(joint);
+    }
+
     public override void Init()
     {
         sortingOrder = 1;

@@ -97,8 +97,7 @@ namespace UnityEngine
 	{
 		public List<string> layers = new List<string> { "Base Layer" };
 		public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-		public readonly Dictionary<int, int> states = new Dictionary<int, int>();
-		readonly Dictionary<int, float> times = new Dictionary<int, float>();
+		readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
 		public float speed { get; set; } = 1;
 		/// <summary>A stable hash of the name, the same for a state played and one asked for.</summary>
 		public static int StringToHash(string name)
@@ -112,11 +111,8 @@ namespace UnityEngine
 		}
 		public int GetLayerIndex(string layerName) => layers.IndexOf(layerName);
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-		{
-			states[Math.Max(layer, 0)] = stateNameHash;
-			times[Math.Max(layer, 0)] = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
-		}
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
+			states[Math.Max(layer, 0)] = new AnimatorStateInfo { shortNameHash = stateNameHash, normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime };
 		public void SetTrigger(string name) => parameters[name] = true;
 		public void ResetTrigger(string name) => parameters.Remove(name);
 		public void SetBool(string name, bool value) => parameters[name] = value;
@@ -124,8 +120,7 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) => parameters[name] = value;
 		public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
 		public void SetInteger(string name, int value) => parameters[name] = value;
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-			new AnimatorStateInfo { shortNameHash = states.TryGetValue(Math.Max(layerIndex, 0), out int h) ? h : 0, normalizedTime = times.TryGetValue(Math.Max(layerIndex, 0), out float t) ? t : 0 };
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => states.TryGetValue(Math.Max(layerIndex, 0), out var state) ? state : default;
 	}
 
 	public class AudioSource : Behaviour
