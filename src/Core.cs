@@ -196,6 +196,10 @@ public class Core : MonoBehaviour
         }
         Instance.CancelInvoke("RequestUpdates");
         ChatContacts.Clear();
+        Hangar.SelectedCarID = null;
+        Hangar.editedCar = null;
+        Hangar.carEdited = false;
+        Hangar.currentDetails.Clear();
         SceneManager.LoadScene("Main");
     }
 }

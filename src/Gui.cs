@@ -29,6 +29,10 @@ public class Gui : MonoBehaviour
             return;
         }
         self.loading.SetActive(state);
+        if (!state)
+        {
+            LoadingOverlay(false);
+        }
         if (self.loadingText)
         {
             self.loadingText.SetPhrase(state && text != null ? text : string.Empty);

@@ -173,6 +173,33 @@ public class SignInTests
             Assert.False(Core.isAuthorized);
             Assert.Equal(-1, PlayerPrefs.GetInt("login_service", -1));
             Assert.False(Scene.Find("Menu").activeSelf);
+
+            Scene.Get<LoginPanel>().Button_FBLogin(true);
+            Scene.StepUntil(() => Core.isAuthorized && Hangar.self.editingVehicle.constructed);
+            Assert.Equal(Core.userID + "_1", Hangar.SelectedCarID);
+            Assert.Equal(Core.cars[Hangar.SelectedCarID]["title"].ToString(), Hangar.self.editingVehicleTitle.text);
+            Assert.NotNull(Hangar.self.editingVehicle.body);
+        }
+    }
+
+    [Fact]
+    public void AKeptLoginThatTheServerRefusesAtStartLeavesTheLoginFormUsable()
+    {
+        using (GameServer server = Open())
+        {
+            Scene.SignUp(server, "fay@example.com", "pw", "Fay");
+            Core.authData = null;
+            PlayerPrefs.SetString("pass", "old");
+            Scene.Load("Main");
+            Scene.StepUntil(() => Scene.Message != "");
+            Assert.Equal("Wrong email or password", Scene.Message);
+            Ok();
+            Assert.False(Scene.Find("Overlay").activeSelf);
+
+            Scene.Type("Login/LogIn/Email", "fay@example.com");
+            Scene.Type("Login/LogIn/Password", "pw");
+            Scene.Get<LoginPanel>().Login();
+            Scene.StepUntil(() => Core.isAuthorized && Scene.Find("Menu").activeSelf);
         }
     }
 }
