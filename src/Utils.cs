@@ -95,7 +95,6 @@ public static class Utils
     public static void RemoveAllPhysics(this Transform t)
     {
         t.RemoveComponents<Joint2D>();
-        t.RemoveComponents<Collider2D>();
         t.RemoveComponents<Rigidbody2D>();
     }
 

@@ -11,6 +11,8 @@ public class BuildCarTests
 
     static Vector3 Above(Additional part) => part.transform.position + new Vector3(0, 0.45f, 0);
 
+    static Vector3 Below(Additional part) => part.transform.position - new Vector3(0, 0.3f, 0);
+
     [Fact]
     public void PartsAreTakenOffAndPlacedOnTheCarByTouchAndNotWhileWaitingForABattle()
     {
@@ -47,6 +49,18 @@ public class BuildCarTests
             Assert.True(Hangar.carEdited);
             Assert.True(car.IsFinished());
 
+            Additional wheel = car.body.FindPart("w1");
+            Scene.Tap(Below(wheel));
+            Assert.Equal(wheel, Hangar.activeDetail);
+            Hangar.self.RemoveActiveDetail();
+            Scene.Step(2);
+            Assert.Equal("0", Hangar.editedCar["car"]["h"]["w1"].ToString());
+            Item(2, "wheel").Click();
+            Scene.Step(2);
+            Scene.Tap(Below(car.body.FindPart("w1")));
+            Scene.StepUntil(() => car.constructed && car.body.FindPart("w1") && !car.body.FindPart("w1").temporal);
+            Assert.Equal("wheel", Hangar.editedCar["car"]["h"]["w1"].ToString());
+
             PhotonNetwork.ConnectUsingSettings("1");
             Scene.StepUntil(() => PhotonNetwork.connected);
             PhotonNetwork.CreateRoom("room", new RoomOptions { MaxPlayers = 2 }, null);
@@ -63,7 +77,6 @@ public class BuildCarTests
         {
             JsonData serverCar = server.players[0].cars["1_1"];
             Hangar.self.editingVehicleTitle.text = "Speedy";
-            Hangar.self.SetCarEdited(true);
             Assert.Contains("Speedy", PlayerPrefs.GetString("edited_cars_1"));
             serverCar["rating"] = 0;
             Hangar.self.SaveCar();
@@ -71,6 +84,8 @@ public class BuildCarTests
             Assert.Equal("Speedy", serverCar["title"].ToString());
             Assert.Equal(7, (int)Core.cars["1_1"]["rating"]);
             Assert.False(PlayerPrefs.HasKey("edited_cars_1"));
+            Scene.Relogin();
+            Assert.Equal("Speedy", Hangar.self.editingVehicleTitle.text);
 
             Hangar.editedCar["car"]["h"]["w1"] = "gun";
             Hangar.self.SetCarEdited(true);

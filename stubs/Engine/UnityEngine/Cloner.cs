@@ -124,7 +124,7 @@ namespace UnityEngine
 			{
 				var copy = (Events.UnityEventBase)Activator.CreateInstance(t);
 				foreach (var call in ev.m_PersistentCalls)
-					copy.m_PersistentCalls.Add(new Events.PersistentCall { target = (Object)CopyValue(call.target, map), method = call.method });
+					copy.m_PersistentCalls.Add(new Events.PersistentCall { target = (Object)CopyValue(call.target, map), method = call.method, argument = call.argument });
 				return copy;
 			}
 			if (v is Array a)

@@ -8,28 +8,33 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	/// <summary>A listener set in the scene (the Inspector's): a method, by name, of an object.</summary>
+	/// <summary>A listener set in the scene (the Inspector's): a method, by name, of an object, with the event's
+	/// argument or, when one is set, a fixed argument (as text, read as the method's parameter type).</summary>
 	[Serializable]
 	public class PersistentCall
 	{
 		public Object target;
 		public string method;
+		public string argument;
 	}
 
 	public abstract class UnityEventBase
 	{
 		[SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		public abstract void RemoveAllListeners();
-		/// <summary>Runs the scene's listeners with the event's argument, when their method takes one.</summary>
+		/// <summary>Runs the scene's listeners with their fixed argument, or the event's when their method takes one.</summary>
 		protected void InvokePersistent(object[] args)
 		{
 			foreach (PersistentCall call in m_PersistentCalls.ToArray())
 			{
 				if (!call.target) continue;
+				int count = call.argument != null ? 1 : args.Length;
 				var m = call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-					.Where(x => x.Name == call.method).OrderByDescending(x => x.GetParameters().Length == args.Length).FirstOrDefault();
+					.Where(x => x.Name == call.method).OrderByDescending(x => x.GetParameters().Length == count).FirstOrDefault();
 				if (m == null) continue;
-				Messages.Invoke(call.target, m, m.GetParameters().Length == args.Length ? args : m.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray());
+				var ps = m.GetParameters();
+				Messages.Invoke(call.target, m, ps.Length != count ? ps.Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray()
+					: call.argument != null ? new[] { Convert.ChangeType(call.argument, ps[0].ParameterType) } : args);
 			}
 		}
 	}
