@@ -331,6 +331,7 @@ public class LabItem : MonoBehaviour, IPointerClickHandler, IEventSystemHandler
 			{
 				var keys = new List<string>() { key };
 				parentItem.AddChild(keys);
+				Laboratory.SetHangarHierarchy(subCategory.key, GetHierarchy());
 			}
 			else
 			{

@@ -153,7 +153,7 @@ public class BattleTests
         {
             MatchController match = Enter(server, false);
             PhraseButton[] buttons = match.phrasesMenu.GetComponentsInChildren<PhraseButton>(true);
-            Assert.Equal(3, buttons.Length);
+            Assert.Equal(5, buttons.Length);
             Scene.Step(300);
             buttons[0].Click();
             Driver driver = match.vehicles[0].driver;

@@ -29,16 +29,21 @@ public class LabTests
             Assert.True(offered.temp);
             Assert.Equal("40", offered.priceText.text);
             Assert.True(offered.btnResearch.gameObject.activeSelf);
-            LabItem inDevelopment = Item("body").childsGrid.GetComponentInChildren<LabItem>(true);
+            Assert.True(Item("body2").temp);
+            Assert.Equal("150", Item("body2").priceText.text);
+            LabItem inDevelopment = Item("driver").childsGrid.GetComponentInChildren<LabItem>(true);
             Assert.Equal("in_development", inDevelopment.toHangarText.phrase);
 
-            Item("gun2").AddToHangar();
+            Scene.Click(Item("gun2").btnToHangar);
             Scene.Step(2);
             Assert.False(Item("gun2").temp);
             Assert.Contains(Hangar.self.categories[1].GetComponentsInChildren<HangarItem>(true), i => i.key == "gun2");
             Assert.Equal("gun2", Hangar.editedCar["car"]["h"]["g"].ToString());
-            Item("gun2").AddToHangar();
-            Assert.Equal("gun2", Hangar.editedCar["settings"]["hangar"]["2"].ToString());
+            Hangar.self.SaveCar();
+            Scene.StepUntil(() => !Hangar.carEdited);
+            Scene.Relogin();
+            Assert.True(Item("gun2").selected && !Item("gun2").temp);
+            Assert.Equal("gun2", Hangar.editedCar["car"]["h"]["g"].ToString());
         }
     }
 
@@ -178,6 +183,8 @@ public class LabTests
             LabDetailPhrase hello = rows.First(r => r.text.phrase == "hello");
             LabDetailPhrase haha = rows.First(r => r.text.phrase == "haha");
             Assert.True(hello.toggle.isOn);
+            Assert.Equal(5, rows.Count(r => r.toggle.isOn));
+            Assert.All(rows.Where(r => r.toggle.isOn), r => Assert.True(r.toggle.interactable));
             Assert.False(haha.toggle.interactable);
             Assert.Equal("20", haha.priceText.text);
 
