@@ -142,14 +142,11 @@ public static class BundlesManager
         callback(www);
     }
 
+    /// <summary>
+    /// Deletes the downloaded bundles on disk; those loaded in memory stay.
+    /// </summary>
     public static void CleanCache()
     {
-        foreach (AssetBundle bundle in bundles.Values)
-        {
-            if (bundle) bundle.Unload(true);
-        }
-        bundles.Clear();
-        loading.Clear();
         if (Directory.Exists(CacheFolder)) Directory.Delete(CacheFolder, true);
     }
 }

@@ -3,7 +3,6 @@
  * configs), runs coroutines for static code, starts the Main scene (language, then sign-in), shows
  * the player after sign-in, polls the server for updates and applies what every reply carries.
  */
-using System;
 using System.Collections;
 using LitJson;
 using UnityEngine;
@@ -126,14 +125,7 @@ public class Core : MonoBehaviour
         data.SetJsonType(JsonType.Object);
         if (GlobalChat.self)
         {
-            try
-            {
-                data["chat"] = GlobalChat.GetDataForRequest();
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                // no room chosen yet
-            }
+            data["chat"] = GlobalChat.GetDataForRequest();
         }
         PHP.Request(PHPAction.Updates, data);
     }

@@ -88,6 +88,7 @@ public class GlobalChat : MonoBehaviour, IAwakeable
 		canSend = false;
 		sendButton.interactable = false;
 		currentRoom = index;
+		RoomFromPrefs = rooms[index];
 		lastMessageId = 0;
 		ClearMessages();
 	}
@@ -107,6 +108,7 @@ public class GlobalChat : MonoBehaviour, IAwakeable
 
 	public static JsonData GetDataForRequest()
 	{
+		if (self.currentRoom < 0 || self.currentRoom >= self.rooms.Count) self.currentRoom = 0;
 		JsonData sendData = new JsonData();
 		sendData["gl"] = self.lastMessageId;
 		sendData["room"] = self.rooms[self.currentRoom];

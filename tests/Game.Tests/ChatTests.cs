@@ -29,37 +29,41 @@ public class ChatTests
         {
             Player friend = Friend(server);
             Says(server, friend, "old news", "trade");
-            PlayerPrefs.SetString("global_chat_room", "trade");
-            Scene.Load("Main");
-            Scene.StepUntil(() => Scene.Find("Menu").activeSelf);
+            Says(server, friend, "hi all", "main");
             GlobalChat chat = Scene.Get<GlobalChat>();
             Assert.Equal(new[] { "Main", "Trade" }, chat.roomsDropdown.options.Select(o => o.text));
-            Assert.Equal(1, chat.roomsDropdown.value);
-            Assert.False(chat.sendButton.interactable);
+            Assert.Equal(0, chat.roomsDropdown.value);
 
             Scene.StepUntil(() => chat.container.childCount == 1, 20);
             Assert.True(chat.sendButton.interactable);
-            Assert.Equal("Friend: old news", chat.lastMessageText.text);
-            Says(server, friend, "hi all", "trade");
-            Scene.StepUntil(() => chat.container.childCount == 2, 20);
-            Text line = chat.container.GetChild(1).GetComponent<Text>();
+            Text line = chat.container.GetChild(0).GetComponent<Text>();
             Assert.Equal("Friend: hi all", line.text);
             Assert.Equal(Color.white, line.color);
+            Says(server, friend, "anyone?", "main");
+            Scene.StepUntil(() => chat.container.childCount == 2, 20);
+            Assert.Equal("Friend: anyone?", chat.lastMessageText.text);
 
             chat.inputField.text = "  hello  ";
             chat.Send();
             Assert.Equal(3, chat.container.childCount);
             Assert.Equal(Color.green, chat.container.GetChild(2).GetComponent<Text>().color);
             Assert.Equal("", chat.inputField.text);
-            Scene.StepUntil(() => server.global.Any(m => m.text == "hello" && m.room == "trade"));
+            Scene.StepUntil(() => server.global.Any(m => m.text == "hello" && m.room == "main"));
 
-            chat.roomsDropdown.value = 0;
+            chat.roomsDropdown.value = 1;
             Scene.Step(2);
             Assert.Equal(0, chat.container.childCount);
             Assert.False(chat.sendButton.interactable);
             chat.Send();
             Scene.Step(2);
             Assert.Equal(0, chat.container.childCount);
+            Scene.StepUntil(() => chat.container.childCount == 1, 20);
+            Assert.Equal("Friend: old news", chat.lastMessageText.text);
+
+            Scene.Relogin();
+            chat = Scene.Get<GlobalChat>();
+            Assert.Equal(1, chat.roomsDropdown.value);
+            Scene.StepUntil(() => chat.container.childCount == 1, 20);
         }
     }
 

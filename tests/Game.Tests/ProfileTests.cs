@@ -121,10 +121,16 @@ public class ProfileTests
     {
         using (GameServer server = Scene.SignedIn())
         {
+            server.AddCar(server.players[0], server.Lab["start"]);
+            Scene.Relogin();
             string bundles = Path.Combine(Application.temporaryCachePath, "bundles");
             Assert.True(Directory.Exists(bundles));
             Scene.Get<Profile>().CleanCache();
             Assert.False(Directory.Exists(bundles));
+            Scene.Get<CarsScroll>().grid.GetComponentsInChildren<CarsScrollItem>(true).First(i => i.carId == "1_2").OnClick();
+            Scene.StepUntil(() => Hangar.SelectedCarID == "1_2" && Hangar.self.editingVehicle.constructed);
+            Scene.Relogin();
+            Assert.DoesNotContain(Debug.errors, e => e.Contains("NullReferenceException"));
             Application.quitRequested = false;
             Scene.Get<Profile>().CompleteQuit();
             Assert.True(Application.quitRequested);

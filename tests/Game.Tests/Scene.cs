@@ -35,7 +35,11 @@ public static class Scene
         PhotonNetwork.Reset();
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
-        BundlesManager.CleanCache();
+        foreach (string name in new[] { "bundles", "loading" })
+        {
+            object loaded = typeof(BundlesManager).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            loaded.GetType().GetMethod("Clear").Invoke(loaded, null);
+        }
         Localization.langs.Clear();
         Localization.dictionary.Clear();
         Localization.fields.Clear();
