@@ -52,7 +52,6 @@ public class AdminVehicle : VehicleBase
             wheel.useMotor = direction != 0;
             wheel.motor = new JointMotor2D { motorSpeed = direction * speed, maxMotorTorque = motorTorque };
         }
-        rigidbody2D.velocity = new Vector2(direction * speed, rigidbody2D.velocity.y);
         if (direction == 0)
         {
             if (OnStop != null) OnStop();

@@ -90,12 +90,33 @@ public class MatchController : MonoBehaviour
             PhotonNetwork.player.SetCustomProperties(published);
             foreach (PhotonPlayer other in PhotonNetwork.otherPlayers)
             {
-                enemy.player = other;
-                if (other.CustomProperties["vehicle"] != null)
-                {
-                    enemy.Construct(JsonMapper.ToObject(other.CustomProperties["vehicle"].ToString()), true);
-                }
+                BuildEnemy(other);
             }
+        }
+    }
+
+    /// <summary>
+    /// PUN: a player's properties changed; the other player's car may be published after Start.
+    /// </summary>
+    void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
+    {
+        BuildEnemy((PhotonPlayer)playerAndUpdatedProps[0]);
+    }
+
+    /// <summary>
+    /// Builds the enemy from the other player's published car, once.
+    /// </summary>
+    void BuildEnemy(PhotonPlayer other)
+    {
+        PlayerVehicle enemy = vehicles[1];
+        if (other.IsLocal || enemy.data != null)
+        {
+            return;
+        }
+        enemy.player = other;
+        if (other.CustomProperties["vehicle"] != null)
+        {
+            enemy.Construct(JsonMapper.ToObject(other.CustomProperties["vehicle"].ToString()), true);
         }
     }
 

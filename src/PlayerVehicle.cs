@@ -106,11 +106,6 @@ public class PlayerVehicle : VehicleBase
             wheel.useMotor = currentMovingDirection != 0;
             wheel.motor = new JointMotor2D { motorSpeed = currentMovingDirection * motorSpeed, maxMotorTorque = motorTorque };
         }
-        Rigidbody2D rb = rigidbody2D;
-        if (rb)
-        {
-            rb.velocity = new Vector2(currentMovingDirection * motorSpeed, rb.velocity.y);
-        }
     }
 
     public override void LimitMaxSpeed(float limit = -1)

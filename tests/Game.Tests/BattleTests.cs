@@ -30,6 +30,9 @@ public class BattleTests
         Scene.Relogin();
     }
 
+    /// <summary>The speed the wheel motors drive at.</summary>
+    static float Motor(PlayerVehicle car) => car.wheels[0].motor.motorSpeed;
+
     /// <summary>The control the match gave a part, found by the part's icon.</summary>
     static WeaponControl Control(MatchController match, string part) =>
         match.controlsContainer.GetComponentsInChildren<WeaponControl>(true).Single(c => c.icon.sprite && c.icon.sprite.name == "ic_" + part);
@@ -113,16 +116,15 @@ public class BattleTests
         {
             PlayerVehicle car = Enter(server, false).vehicles[0];
             car.MoveInDirection(car.Forward);
-            Assert.Equal(-10, car.rigidbody2D.velocity.x);
             Assert.True(car.wheels.All(w => w.useMotor && w.motor.motorSpeed == -10));
             car.MoveInDirection(car.Backward);
-            Assert.Equal(7, car.rigidbody2D.velocity.x, 3);
+            Assert.Equal(7, Motor(car), 3);
             Assert.True(car.IsMovingBackward);
             car.LimitMaxSpeed(3);
-            Assert.Equal(3, car.rigidbody2D.velocity.x, 3);
+            Assert.Equal(3, Motor(car), 3);
             car.LimitMaxSpeed();
             car.MoveInDirection(0);
-            Assert.Equal(0, car.rigidbody2D.velocity.x);
+            Assert.True(car.wheels.All(w => !w.useMotor && w.motor.motorSpeed == 0));
         }
     }
 
@@ -138,10 +140,10 @@ public class BattleTests
             Assert.False(exhaust.particles[0].gameObject.activeSelf);
             car.MoveInDirection(car.Forward);
             Press(Control(match, "exhaust"));
-            Assert.Equal(-15, car.rigidbody2D.velocity.x, 3);
+            Assert.Equal(-15, Motor(car), 3);
             Assert.True(exhaust.particles[0].gameObject.activeSelf);
             Scene.Step(55);
-            Assert.Equal(-10, car.rigidbody2D.velocity.x, 3);
+            Assert.Equal(-10, Motor(car), 3);
             Assert.False(exhaust.particles[0].gameObject.activeSelf);
         }
     }
@@ -256,7 +258,7 @@ public class BattleTests
             Equip(server, "g", "saw");
             MatchController match = Enter(server, false);
             var saw = (Melee)match.vehicles[0].body.FindPart("g");
-            WeaponControl control = match.controlsContainer.GetComponentInChildren<WeaponControl>(true);
+            WeaponControl control = Control(match, "saw");
             control.Down();
             control.Up();
             Scene.Step(2);
@@ -420,11 +422,11 @@ public class BattleTests
             Assert.Equal(30 - 6 * (1 - 0.12f / 1.12f), hit, 3);
             Assert.Equal(wheel.transform, hook.transform.parent);
             player.MoveInDirection(player.Backward);
-            Assert.Equal(0, player.rigidbody2D.velocity.x);
+            Assert.Equal(0, Motor(player));
             Scene.Step(50);
             Assert.True(Health(wheel) < hit);
             Scene.Step(150);
-            Assert.Equal(7, player.rigidbody2D.velocity.x, 3);
+            Assert.Equal(7, Motor(player), 3);
             float released = Health(wheel);
             Scene.Step(50);
             Assert.Equal(released, Health(wheel));

@@ -47,10 +47,14 @@ public class BattlesTests
             list.SetListRoomsFilter(false);
             Assert.Equal(0, PlayerPrefs.GetInt("list_room_filter", 1));
 
-            BattlesList.ChangeRegion(CloudRegionCode.us);
-            Scene.StepUntil(() => PhotonNetwork.connected && PhotonNetwork.networkingPeer.CloudRegion == CloudRegionCode.us && list.regionText.text == "US");
+            var regions = Scene.Get<PhotonRegionDropdown>();
+            regions.Refresh();
+            Scene.StepUntil(() => PhotonNetwork.connected && regions.dropdown.captionText.text == "Europe: 30 ms");
+            regions.dropdown.value = regions.dropdown.options.FindIndex(o => o.text.StartsWith("Korea"));
+            Scene.StepUntil(() => PhotonNetwork.connected && PhotonNetwork.networkingPeer.CloudRegion == CloudRegionCode.kr && list.regionText.text == "KR");
             Scene.StepUntil(() => list.roomsCount.text == "1" && !list.allBids.Any(b => b.gameObject.activeSelf));
-            Assert.Contains("> USA: 45 ms", Scene.Get<Text>("Menu/Battles/Regions/List").text);
+            Assert.Equal("165", list.pingText.text);
+            Assert.Contains("> Korea: 165 ms", Scene.Get<Text>("Menu/Battles/Regions/List").text);
         }
     }
 
@@ -96,6 +100,28 @@ public class BattlesTests
             Scene.StepUntil(() => SceneManager.GetActiveScene().name == "War", 30);
             Assert.True(MatchController.matchWithBot);
             Assert.True(server.rooms.Last().closed);
+        }
+    }
+
+    [Fact]
+    public void AnOnlineMatchBuildsTheOtherPlayersCarWhenItIsPublishedAfterTheStartAndFights()
+    {
+        using (GameServer server = InMenu())
+        {
+            Scene.Get<BattlesList>().RandomMatch();
+            Scene.StepUntil(() => PhotonNetwork.inRoom);
+            Scene.Step(2);
+            PhotonPlayer rival = PhotonNetwork.AddRemotePlayer("Rival");
+            rival.CustomProperties["car"] = "o_1";
+            Scene.StepUntil(() => SceneManager.GetActiveScene().name == "War" && Scene.root.name == "War");
+            Scene.Step(3);
+            MatchController match = Scene.Get<MatchController>();
+            Assert.Null(match.vehicles[1].data);
+
+            rival.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "vehicle", Core.cars["1_1"]["car"].ToJson() } });
+            Scene.StepUntil(() => match.state == MatchState.InProgress, 20);
+            Assert.Equal(rival, match.vehicles[1].player);
+            Assert.NotNull(match.vehicles[1].body.FindPart("g"));
         }
     }
 

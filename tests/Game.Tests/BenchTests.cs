@@ -40,8 +40,7 @@ public class BenchTests
             Assert.True(gun.GetReloadingTime() > 0);
 
             car.MoveInDirection(1);
-            Assert.Equal(10, car.rigidbody2D.velocity.x);
-            Assert.True(car.wheels.TrueForAll(w => w.useMotor));
+            Assert.True(car.wheels.TrueForAll(w => w.useMotor && w.motor.motorSpeed == 10));
             car.transform.position = new Vector3(3, 0, 0);
             Scene.Step();
             Assert.Equal(3, camera.transform.position.x);

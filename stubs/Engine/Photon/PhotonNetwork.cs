@@ -68,9 +68,11 @@ public class PhotonPlayer
 	public string NickName { get; set; } = "";
 	public Hashtable CustomProperties { get; } = new Hashtable();
 	public PhotonPlayer(bool isLocal, int id) { IsLocal = isLocal; ID = id; }
+	/// <summary>In a room, every client hears of the change (OnPhotonPlayerPropertiesChanged) a frame later.</summary>
 	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
 	{
 		foreach (var p in propertiesToSet) CustomProperties[p.Key] = p.Value;
+		if (PhotonNetwork.inRoom) PhotonNetwork.Later(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", new object[] { this, propertiesToSet }));
 	}
 	public override string ToString() => NickName;
 }
@@ -142,7 +144,7 @@ public static class PhotonNetwork
 	public static bool offlineMode { get; set; }
 	public static int GetPing() => connected ? networkingPeer.AvailableRegions?.FirstOrDefault(r => r.Code == networkingPeer.CloudRegion)?.Ping ?? 0 : 0;
 
-	internal static List<Region> Regions() => new[] { CloudRegionCode.eu, CloudRegionCode.us, CloudRegionCode.asia, CloudRegionCode.jp, CloudRegionCode.au, CloudRegionCode.kr }
+	internal static List<Region> Regions() => Enum.GetValues(typeof(CloudRegionCode)).Cast<CloudRegionCode>().Where(c => c != CloudRegionCode.none)
 		.Select(c => new Region { Code = c, Ping = 30 + 15 * (int)c }).ToList();
 
 	internal static void Later(Action a) => EngineLoop.AtEndOfFrame(a);
