@@ -29,7 +29,7 @@ public class SettingsMenu : MonoBehaviour, IAwakeable
         if (langsPanel)
         {
             langIndex = Localization.langs.IndexOf(Localization.currentLang);
-            if (langIndex > 0 && langIndex < Localization.langs.Count)
+            if (langIndex >= 0 && langIndex < Localization.langs.Count)
             {
                 langImage.sprite = Resources.Load<Sprite>("Langs/" + Localization.langs[langIndex]);
             }

@@ -50,6 +50,12 @@ public class ShopTests
             {
                 gold.Buy();
                 Scene.StepUntil(() => Scene.Message != "");
+                Assert.Equal("The purchase failed", Scene.Message);
+                Assert.Equal(50, server.players[0].gold);
+                Scene.Yes();
+                server.verifyReceipt = receipt => true;
+                gold.Buy();
+                Scene.StepUntil(() => Scene.Message != "");
                 Assert.Equal("Thank you for the purchase", Scene.Message);
                 Assert.Equal(150, server.players[0].gold);
                 Assert.Equal("150", Scene.Get<UnityEngine.UI.Text>("Menu/Gold").text);

@@ -37,6 +37,7 @@ public class UiTests
             Scene.Step();
             Assert.False(settings.sounds.isOn);
             Assert.True(settings.music.isOn);
+            Assert.Equal("en", settings.langImage.sprite.name);
 
             settings.SetMusic(false);
             Assert.True(music.mute);
