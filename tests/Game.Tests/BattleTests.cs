@@ -283,14 +283,14 @@ public class BattleTests
             var axe = (Melee)match.vehicles[0].body.FindPart("g");
             WeaponControl control = Control(match, "axe");
             Press(control);
-            Assert.True(axe.animator.GetBool("Shot"));
-            Assert.Equal(2, axe.animator.GetFloat("Speed"));
+            Assert.True((bool)axe.animator.parameters["Shot"]);
+            Assert.Equal(2, (float)axe.animator.parameters["Speed"]);
             Collider2D enemy = dummy.body.GetComponent<Collider2D>();
             axe.gameObject.SendMessage("OnTriggerEnter2D", enemy);
             axe.gameObject.SendMessage("OnTriggerEnter2D", enemy);
             Assert.Equal(100 - 10 * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
             Scene.Step(15);
-            Assert.True(axe.animator.GetBool("Reverse"));
+            Assert.True((bool)axe.animator.parameters["Reverse"]);
             Assert.DoesNotContain(Object.FindObjectsOfType<FlyDamage>(), f => f.text.text == "miss");
 
             Scene.Step(30);
@@ -373,7 +373,7 @@ public class BattleTests
             control.Up();
             Scene.Step(5);
             AnimatorStateInfo legs = car.mechSuspensions[0].animator.GetCurrentAnimatorStateInfo(0);
-            Assert.True(legs.IsName("Idle"));
+            Assert.Equal(Animator.StringToHash("Idle"), legs.shortNameHash);
             Assert.Equal(0.1f, legs.normalizedTime, 3);
             Scene.StepUntil(() => car.mechSuspensions[1].animator.GetCurrentAnimatorStateInfo(0).normalizedTime == 0.5f);
             car.MoveInDirection(car.Forward);
@@ -487,9 +487,9 @@ public class BattleTests
             Press(control);
             Scene.Step(5);
             Assert.True(car.rigidbody2D.velocity.y > 0);
-            Assert.True(copter.animator.GetBool("Active"));
+            Assert.True((bool)copter.animator.parameters["Active"]);
             Press(control);
-            Assert.False(copter.animator.GetBool("Active"));
+            Assert.False((bool)copter.animator.parameters["Active"]);
             float lift = car.rigidbody2D.velocity.y;
             Scene.Step(5);
             Assert.Equal(lift, car.rigidbody2D.velocity.y);
@@ -572,7 +572,7 @@ public class BattleTests
             Scene.Step();
             Assert.Equal(0, camera.transform.position.x, 3);
             Assert.Equal(14, camera.size, 2);
-            GameObject background = Scene.Find("Environment");
+            Transform background = Scene.Find("Environment").transform;
             Assert.All(background.GetComponentsInChildren<ParallaxRepeater>(true), h => Assert.True(h.fx[0].activeSelf));
             Scene.Add<SettingsMenu>("Settings").SetFX(false);
             match.vehicles[0].transform.position = new Vector3(25, 0, 0);

@@ -68,7 +68,7 @@ public class ProfileTests
         {
             var picture = new Texture2D(400, 200);
             var pixels = new Color[400 * 200];
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = (i % 400) < 200 ? Color.black : Color.white;
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = (i % 400) < 200 ? new Color(0, 0, 0, 1) : Color.white;
             picture.SetPixels(pixels);
             string file = Path.Combine(Application.persistentDataPath, "pick.png");
             File.WriteAllBytes(file, picture.EncodeToPNG());
@@ -97,7 +97,7 @@ public class ProfileTests
             editor.Save();
             var avatar = (Texture2D)profile.avatar.texture;
             Assert.Equal(200, avatar.width);
-            Assert.Equal(Color.white, (Color)avatar.GetPixel(0, 0));
+            Assert.Equal(Color.white, avatar.GetPixels(0, 0, 1, 1)[0]);
             Scene.StepUntil(() => server.players[0].avatar != null);
             Scene.Relogin();
             profile = Scene.Get<Profile>();

@@ -175,10 +175,7 @@ public class UiTests
 
             var button = Add<Button>("Button");
             button.gameObject.AddComponent<ButtonSoundOnClick>();
-            int clicks = 0;
-            button.onClick.AddListener(() => clicks++);
             Scene.Click(button);
-            Assert.Equal(1, clicks);
             Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip == GameSettings.ButtonClickSound);
         }
     }

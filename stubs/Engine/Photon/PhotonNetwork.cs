@@ -24,22 +24,13 @@ public class ServerSettings : ScriptableObject
 	public string AppID = "local";
 }
 
-public class TypedLobby
-{
-	public static readonly TypedLobby Default = new TypedLobby();
-}
+public class TypedLobby { }
 
-public class RaiseEventOptions
-{
-	public static readonly RaiseEventOptions Default = new RaiseEventOptions();
-	public int[] TargetActors;
-}
+public class RaiseEventOptions { }
 
 public class RoomOptions
 {
 	public byte MaxPlayers;
-	public bool IsVisible = true;
-	public bool IsOpen = true;
 	public Hashtable CustomRoomProperties;
 }
 
@@ -48,7 +39,6 @@ public class RoomInfo
 	public string Name { get; internal set; }
 	public Hashtable CustomProperties { get; } = new Hashtable();
 	public byte MaxPlayers { get; internal set; }
-	public int PlayerCount => PhotonNetwork.inRoom && PhotonNetwork.room == this ? PhotonNetwork.playerList.Length : 1;
 }
 
 public class Room : RoomInfo
@@ -141,7 +131,6 @@ public static class PhotonNetwork
 	public static PhotonPlayer[] otherPlayers => others.ToArray();
 	public static ServerConnection Server => ServerConnection.MasterServer;
 	public static bool automaticallySyncScene { get; set; }
-	public static bool offlineMode { get; set; }
 	public static int GetPing() => connected ? networkingPeer.AvailableRegions?.FirstOrDefault(r => r.Code == networkingPeer.CloudRegion)?.Ping ?? 0 : 0;
 
 	internal static List<Region> Regions() => Enum.GetValues(typeof(CloudRegionCode)).Cast<CloudRegionCode>().Where(c => c != CloudRegionCode.none)
@@ -256,8 +245,6 @@ public static class PhotonNetwork
 		return inRoom;
 	}
 
-	/// <summary>Delivers an event as if another client had raised it.</summary>
-	public static void ReceiveEvent(byte eventCode, object content, int senderId) => OnEventCall?.Invoke(eventCode, content, senderId);
 
 	/// <summary>Back to a new client (between runs in one process).</summary>
 	public static void Reset()
@@ -276,7 +263,6 @@ public class PunRPC : Attribute { }
 public class PhotonView : UnityEngine.MonoBehaviour
 {
 	public List<Component> ObservedComponents = new List<Component>();
-	public bool isMine => true;
 	/// <summary>RPCs run the [PunRPC] method on this object's scripts locally (all targets include this client).</summary>
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static readonly List<string> errors = new List<string>();
 		static bool verbose = Environment.GetEnvironmentVariable("GAME_LOG") == "1";
 		public static void Log(object message) { if (verbose) Console.WriteLine(message); }
-		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 		public static void LogWarning(object message) { if (verbose) Console.WriteLine("Warning: " + message); }
 		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
 		public static void LogError(object message) { lock (errors) errors.Add(message?.ToString()); Console.Error.WriteLine("Error: " + message); }
@@ -20,7 +19,6 @@ namespace UnityEngine
 	}
 
 	public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
-	public enum RuntimePlatform { LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
 
 	public class Application
 	{
@@ -29,8 +27,6 @@ namespace UnityEngine
 		public static readonly List<string> openedUrls = new List<string>();
 		public static bool isPlaying => true;
 		public static string bundleIdentifier => "com.game.cars";
-		public static string version => "1.0";
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage =>
 			Environment.GetEnvironmentVariable("LANG")?.StartsWith("ru") == true ? SystemLanguage.Russian : SystemLanguage.English;
 		/// <summary>The folder of PlayerPrefs and caches: GAME_DATA_PATH, else a folder under the user's data.</summary>
@@ -73,8 +69,6 @@ namespace UnityEngine
 		static void Set(string key, object v) { Prefs[key] = v; Save(); }
 		public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 		public static void SetInt(string key, int value) => Set(key, value);
-		public static float GetFloat(string key, float defaultValue = 0) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-		public static void SetFloat(string key, float value) => Set(key, value);
 		public static string GetString(string key, string defaultValue) => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public static string GetString(string key) => GetString(key, "");
 		public static void SetString(string key, string value) => Set(key, value);
@@ -129,7 +123,6 @@ namespace UnityEngine
 			if (i < 0 && !string.IsNullOrEmpty(layerName)) { layers.Add(layerName); i = layers.Count - 1; }
 			return i;
 		}
-		public static string LayerToName(int layer) => layer >= 0 && layer < layers.Count ? layers[layer] : "";
 	}
 
 	public struct SortingLayer
@@ -147,10 +140,7 @@ namespace UnityEngine
 	public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 	public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
 	public class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-	public class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
+	public class CreateAssetMenuAttribute : Attribute { }
 	public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	public class ExecuteInEditMode : Attribute { }
 }

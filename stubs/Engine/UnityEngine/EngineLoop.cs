@@ -173,7 +173,6 @@ namespace UnityEngine
 			Advance(co);
 			return co;
 		}
-		internal static void StopCoroutines(MonoBehaviour owner) { foreach (Coroutine co in coroutines) if (co.owner == owner) co.done = true; }
 		static void RunCoroutines()
 		{
 			foreach (Coroutine co in coroutines.ToArray())
@@ -256,7 +255,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class WaitForEndOfFrame : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -270,7 +268,6 @@ namespace UnityEngine
 	{
 		internal Func<bool> check = () => true;
 		public bool isDone => check();
-		public float progress => isDone ? 1 : 0;
 	}
 
 	public class Time
@@ -278,11 +275,8 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; } = EngineLoop.FrameTime;
 		public static float fixedDeltaTime { get; set; } = EngineLoop.FrameTime;
-		public static float unscaledDeltaTime => deltaTime;
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad => time - levelLoadTime;
-		public static float timeScale = 1;
-		public static int frameCount => EngineLoop.frameCount;
 		static float levelLoadTime;
 		internal static void Advance(float dt) { deltaTime = dt; time += dt; realtimeSinceStartup += dt; }
 		internal static void LevelLoaded() => levelLoadTime = time;

@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		internal bool dontDestroyOnLoad;
 		public virtual string name { get => objName; set => objName = value; }
-		public HideFlags hideFlags { get; set; }
 
 		public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 		public static bool operator ==(Object a, Object b)
@@ -26,26 +25,15 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Object other ? this == other : (o == null && !this);
 		public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 		public override string ToString() => name + " (" + GetType().Name + ")";
-		public int GetInstanceID() => GetHashCode();
 
 		public static void Destroy(Object obj, float t = 0) => EngineLoop.ScheduleDestroy(obj, t);
-		public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go) go.transform.root.gameObject.dontDestroyOnLoad = true;
 		}
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			T clone = (T)Cloner.Clone(original, null);
-			Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-			if (t) { t.position = position; t.rotation = rotation; }
-			return clone;
-		}
-		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			var list = new List<T>();
@@ -59,7 +47,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum HideFlags { None = 0, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 	public enum Space { World = 0, Self = 1 }
 
@@ -80,17 +67,12 @@ namespace UnityEngine
 			components.Add(new Transform { gameObject = this });
 			if (inScene) EngineLoop.Register(this);
 		}
-		public GameObject(string name, params Type[] types) : this(name)
-		{
-			foreach (Type t in types) AddComponent(t);
-		}
 
 		public Transform transform => (Transform)components[0];
 		public GameObject gameObject => this;
 		public bool activeSelf => activeFlag;
 		public bool activeInHierarchy => activeFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		public bool isLive => inScene && !destroyed;
-		public string SceneName => dontDestroyOnLoad ? "DontDestroyOnLoad" : SceneManagement.SceneManager.activeName;
 
 		public void SetActive(bool value)
 		{
@@ -127,23 +109,18 @@ namespace UnityEngine
 		public T GetComponent<T>() => transform.GetComponent<T>();
 		public Component GetComponent(Type type) => transform.GetComponent(type);
 		public T[] GetComponents<T>() => transform.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			foreach (Component c in components.ToArray())
 				if (c is MonoBehaviour mb) Messages.Call(mb, methodName, value);
 		}
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 		public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
 		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			for (Transform t = transform; t != null; t = t.parent)
 				t.gameObject.SendMessage(methodName, value, options);
 		}
-		public static GameObject Find(string name) => EngineLoop.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 	}
 
 	public class Component : Object
@@ -184,7 +161,6 @@ namespace UnityEngine
 			return default;
 		}
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessage(methodName, value, options);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => owner.SendMessageUpwards(methodName, null, options);
 	}
 
 	public class Behaviour : Component
@@ -226,8 +202,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
 		public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
 		public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-		public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => parentT == null ? m_LocalScale : Vector3.Scale(parentT.lossyScale, m_LocalScale);
 		public Vector3 position
 		{
@@ -240,8 +214,6 @@ namespace UnityEngine
 			set => m_LocalRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
 		}
 		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
-		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
@@ -254,15 +226,12 @@ namespace UnityEngine
 		public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null) return;
 			parentT.children.Remove(this);
 			parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
 		}
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -313,17 +282,12 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool awoken, started;
-		public bool useGUILayout = true;
 
 		public Coroutine StartCoroutine(System.Collections.IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
 		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
 		public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-		public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
 		public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class ScriptableObject : Object
@@ -360,7 +324,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool Has(MonoBehaviour mb, string name) => Find(mb.GetType(), name).Length > 0;
 
 		/// <summary>Calls the method named on the behaviour with the argument when it takes one; exceptions are logged, as Unity does.</summary>
 		public static bool Call(MonoBehaviour mb, string name, object arg = null, bool hasArg = false)

@@ -7,7 +7,6 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum ForceMode2D { Force = 0, Impulse = 1 }
-	public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 
 	public class Rigidbody2D : Component
 	{
@@ -15,11 +14,6 @@ namespace UnityEngine
 		public float angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
 		public float mass { get; set; } = 1;
-		public float gravityScale { get; set; } = 1;
-		public bool simulated { get; set; } = true;
-		public float drag { get; set; }
-		public float angularDrag { get; set; }
-		public Vector2 position => transform.position;
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
 		{
 			if (isKinematic) return;
@@ -62,24 +56,18 @@ namespace UnityEngine
 		}
 	}
 
-	public class PolygonCollider2D : Collider2D { }
-	public class CapsuleCollider2D : BoxCollider2D { }
-	public class EdgeCollider2D : Collider2D { }
 
 	public struct ContactPoint2D
 	{
 		public Vector2 point { get; set; }
-		public Vector2 normal { get; set; }
 	}
 
 	/// <summary>What a collision message carries; the caller (a test or the start) builds it as the engine would on contact.</summary>
 	public class Collision2D
 	{
 		public Collider2D collider { get; set; }
-		public Collider2D otherCollider { get; set; }
 		public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
 		public GameObject gameObject => collider ? collider.gameObject : null;
-		public Transform transform => gameObject ? gameObject.transform : null;
 		public ContactPoint2D[] contacts { get; set; } = new ContactPoint2D[0];
 	}
 
@@ -88,14 +76,12 @@ namespace UnityEngine
 		public Collider2D collider { get; set; }
 		public Vector2 point { get; set; }
 		public float distance { get; set; }
-		public Transform transform => collider ? collider.transform : null;
 	}
 
 	public class Physics2D
 	{
 		static IEnumerable<Collider2D> Colliders() => Object.FindObjectsOfType<Collider2D>().Where(c => c.Active);
 		public static Collider2D OverlapPoint(Vector2 point) => Colliders().FirstOrDefault(c => c.Distance(point) <= 0);
-		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => Colliders().Where(c => c.Distance(point) <= radius).ToArray();
 		public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity)
 		{
 			var hits = new List<RaycastHit2D>();
@@ -110,20 +96,17 @@ namespace UnityEngine
 			}
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
-		public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore = true) { }
 	}
 
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody { get; set; }
 		public bool enableCollision { get; set; }
-		public float breakForce { get; set; } = float.PositiveInfinity;
 	}
 	public class AnchoredJoint2D : Joint2D
 	{
 		public Vector2 anchor { get; set; }
 		public Vector2 connectedAnchor { get; set; }
-		public bool autoConfigureConnectedAnchor { get; set; } = true;
 	}
 	public struct JointSuspension2D
 	{
@@ -148,11 +131,4 @@ namespace UnityEngine
 		public float distance { get; set; } = 1;
 		public bool maxDistanceOnly { get; set; }
 	}
-	public class HingeJoint2D : AnchoredJoint2D
-	{
-		public JointMotor2D motor { get; set; }
-		public bool useMotor { get; set; }
-	}
-	public class FixedJoint2D : AnchoredJoint2D { }
-	public class SliderJoint2D : AnchoredJoint2D { }
 }

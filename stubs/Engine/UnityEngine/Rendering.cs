@@ -11,7 +11,6 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public int sortingLayerID { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public bool enabled { get; set; } = true;
 		/// <summary>Size of what is drawn, in local units (a sprite's is its pixels over 100).</summary>
 		internal virtual Vector2 LocalSize => Vector2.one;
 		public Bounds bounds
@@ -29,7 +28,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
 		internal override Vector2 LocalSize => sprite && sprite.texture ? new Vector2(sprite.texture.width / 100f, sprite.texture.height / 100f) : Vector2.zero;
 	}
 
@@ -37,10 +35,8 @@ namespace UnityEngine
 	{
 		readonly Dictionary<int, Vector3> positions = new Dictionary<int, Vector3>();
 		public void SetPosition(int index, Vector3 position) => positions[index] = position;
-		public Vector3 GetPosition(int index) => positions.TryGetValue(index, out var p) ? p : Vector3.zero;
 	}
 
-	public class MeshRenderer : Renderer { }
 
 	public class Camera : Behaviour
 	{
@@ -71,26 +67,15 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 	public class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
 		public float scaleFactor { get; set; } = 1;
-		public int sortingOrder { get; set; }
-		public Camera worldCamera { get; set; }
-	}
-	public class CanvasGroup : Behaviour
-	{
-		public float alpha { get; set; } = 1;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public struct AnimatorStateInfo
 	{
 		public int shortNameHash { get; internal set; }
 		public float normalizedTime { get; internal set; }
-		public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash;
 	}
 
 	public class Animator : Behaviour
@@ -98,7 +83,6 @@ namespace UnityEngine
 		public List<string> layers = new List<string> { "Base Layer" };
 		public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 		readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
-		public float speed { get; set; } = 1;
 		/// <summary>A stable hash of the name, the same for a state played and one asked for.</summary>
 		public static int StringToHash(string name)
 		{
@@ -114,12 +98,8 @@ namespace UnityEngine
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
 			states[Math.Max(layer, 0)] = new AnimatorStateInfo { shortNameHash = stateNameHash, normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime };
 		public void SetTrigger(string name) => parameters[name] = true;
-		public void ResetTrigger(string name) => parameters.Remove(name);
 		public void SetBool(string name, bool value) => parameters[name] = value;
-		public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
 		public void SetFloat(string name, float value) => parameters[name] = value;
-		public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
-		public void SetInteger(string name, int value) => parameters[name] = value;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => states.TryGetValue(Math.Max(layerIndex, 0), out var state) ? state : default;
 	}
 
@@ -129,17 +109,11 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1;
 		public bool mute { get; set; }
-		public bool playOnAwake { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = clip != null;
 		public void Stop() => isPlaying = false;
-		public void PlayOneShot(AudioClip c, float volumeScale = 1) { }
 	}
 
-	public class AudioListener : Behaviour
-	{
-		public static float volume { get; set; } = 1;
-	}
 
 	public class ParticleSystem : Component
 	{

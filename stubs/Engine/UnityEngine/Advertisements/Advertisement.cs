@@ -8,7 +8,6 @@ namespace UnityEngine.Advertisements
 	public class ShowOptions
 	{
 		public Action<ShowResult> resultCallback { get; set; }
-		public string gamerSid { get; set; }
 	}
 
 	public static class Advertisement

@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
 	{
 		protected bool m_Used;
 		public virtual bool used => m_Used;
-		public virtual void Use() => m_Used = true;
 	}
 	public class BaseEventData : AbstractEventData { }
 
@@ -32,10 +31,7 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerPress { get; set; }
 	}
 
-	public class UIBehaviour : MonoBehaviour
-	{
-		public bool IsActive() => isActiveAndEnabled;
-	}
+	public class UIBehaviour : MonoBehaviour { }
 
 	public static class ExecuteEvents
 	{

@@ -1,11 +1,10 @@
-// Stand-in for UnityEngine.Events: events with runtime listeners.
+// Stand-in for UnityEngine.Events: events with the scene's listeners, and runtime listeners where the game adds them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	/// <summary>A listener set in the scene (the Inspector's): a method, by name, of an object, with the event's
@@ -21,7 +20,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		[SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-		public abstract void RemoveAllListeners();
 		/// <summary>Runs the scene's listeners with their fixed argument, or the event's when their method takes one.</summary>
 		protected void InvokePersistent(object[] args)
 		{
@@ -42,18 +40,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
-		readonly List<UnityAction> calls = new List<UnityAction>();
-		public void AddListener(UnityAction call) => calls.Add(call);
-		public void RemoveListener(UnityAction call) => calls.Remove(call);
-		public override void RemoveAllListeners() => calls.Clear();
-		public void Invoke()
-		{
-			InvokePersistent(new object[0]);
-			foreach (var c in calls.ToArray())
-			{
-				try { c(); } catch (Exception e) { Debug.LogException(e); }
-			}
-		}
+		public void Invoke() => InvokePersistent(new object[0]);
 	}
 
 	[Serializable]
@@ -61,8 +48,7 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-		public override void RemoveAllListeners() => calls.Clear();
+		public void RemoveAllListeners() => calls.Clear();
 		public void Invoke(T0 arg0)
 		{
 			InvokePersistent(new object[] { arg0 });

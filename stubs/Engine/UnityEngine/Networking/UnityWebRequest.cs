@@ -54,9 +54,6 @@ namespace UnityEngine.Networking
 		public string url { get; set; }
 		public string error { get; private set; }
 		public bool isError => error != null;
-		public bool isNetworkError => isError;
-		public bool isHttpError => responseCode >= 400;
-		public bool isDone => task != null && task.IsCompleted;
 		public long responseCode { get; private set; }
 		public ulong downloadedBytes => (ulong)(downloadHandler.data?.Length ?? 0);
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
@@ -70,7 +67,6 @@ namespace UnityEngine.Networking
 			task = Run();
 			return new AsyncOperation { check = () => task.IsCompleted };
 		}
-		public AsyncOperation SendWebRequest() => Send();
 
 		async Task Run()
 		{

@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool IsValid() => name != null;
 	}
 
 	public class SceneManager

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 		[SerializeField] Color m_Color = Color.white;
 		public virtual Color color { get => m_Color; set => m_Color = value; }
 		public RectTransform rectTransform => transform as RectTransform;
-		public bool raycastTarget { get; set; } = true;
 	}
 	public class MaskableGraphic : Graphic { }
 
@@ -22,17 +21,12 @@ namespace UnityEngine.UI
 		[SerializeField] string m_Text = "";
 		public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
 		public bool supportRichText { get; set; } = true;
-		public int fontSize { get; set; } = 14;
-		public Font font { get; set; }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 		public Sprite sprite { get; set; }
 		public float fillAmount { get; set; } = 1;
-		public Type type { get; set; }
-		public bool preserveAspect { get; set; }
 	}
 
 	public class RawImage : MaskableGraphic
@@ -44,8 +38,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] bool m_Interactable = true;
 		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-		public bool IsInteractable() => m_Interactable;
-		public Graphic targetGraphic { get; set; }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -66,9 +58,6 @@ namespace UnityEngine.UI
 		{
 			foreach (Toggle o in toggles.ToArray()) if (o != t && o && o.isOn) o.isOn = false;
 		}
-		public bool AnyTogglesOn() => toggles.Any(t => t && t.isOn);
-		public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t && t.isOn);
-		public void SetAllTogglesOff() { foreach (Toggle t in toggles.ToArray()) if (t) t.isOn = false; }
 	}
 
 	public class Toggle : Selectable, IPointerClickHandler
@@ -77,7 +66,6 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		[SerializeField] bool m_IsOn;
 		[SerializeField] ToggleGroup m_Group;
-		public Graphic graphic;
 
 		public ToggleGroup group
 		{
@@ -113,10 +101,8 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
-		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[SerializeField] string m_Text = "";
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public int characterLimit { get; set; }
 		public string text
 		{
@@ -138,7 +124,6 @@ namespace UnityEngine.UI
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 		[SerializeField] float m_Min, m_Max = 1, m_Value;
 		public bool wholeNumbers { get; set; }
-		public float minValue { get => m_Min; set { m_Min = value; this.value = m_Value; } }
 		public float maxValue { get => m_Max; set { m_Max = value; this.value = m_Value; } }
 		public float value
 		{
@@ -152,20 +137,16 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public float normalizedValue => m_Max == m_Min ? 0 : (m_Value - m_Min) / (m_Max - m_Min);
 	}
 
 	public class Scrollbar : Selectable
 	{
-		public float value { get; set; }
-		public float size { get; set; }
 	}
 
 	public class ScrollRect : UIBehaviour
 	{
 		public RectTransform content;
 		public RectTransform viewport;
-		public bool horizontal = true, vertical = true;
 		public float horizontalNormalizedPosition { get; set; }
 		public float verticalNormalizedPosition { get; set; }
 		public Vector2 normalizedPosition
@@ -208,8 +189,6 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-		public void AddOptions(List<string> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
 		public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
 		public void RefreshShownValue()
 		{
@@ -217,7 +196,6 @@ namespace UnityEngine.UI
 			if (captionText) captionText.text = o?.text ?? "";
 			if (captionImage) captionImage.sprite = o?.image;
 		}
-		public void Show() => expanded = true;
 		public void Hide() => expanded = false;
 	}
 
@@ -226,29 +204,10 @@ namespace UnityEngine.UI
 		[SerializeField] RectOffset m_Padding = new RectOffset();
 		public RectOffset padding { get => m_Padding; set => m_Padding = value; }
 	}
-	public class HorizontalOrVerticalLayoutGroup : LayoutGroup
-	{
-		public float spacing { get; set; }
-	}
+	public class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class GridLayoutGroup : LayoutGroup
 	{
 		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-		public Constraint constraint { get; set; }
-		public int constraintCount { get; set; } = 2;
-		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
-		public Vector2 spacing { get; set; }
-	}
-	public class ContentSizeFitter : UIBehaviour { }
-	public class LayoutElement : UIBehaviour
-	{
-		public float preferredWidth { get; set; } = -1;
-		public float preferredHeight { get; set; } = -1;
-	}
-	public class Mask : UIBehaviour { }
-	public class CanvasScaler : UIBehaviour
-	{
-		public Vector2 referenceResolution { get; set; } = new Vector2(1280, 720);
 	}
 }
