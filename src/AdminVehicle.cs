@@ -13,9 +13,7 @@ public class AdminVehicle : VehicleBase
     public SerializableDictionary<string, Additional> heirarchy = new SerializableDictionary<string, Additional>();
     public float motorTorque = 10000;
 
-    [NonSerialized] public List<MechSuspension> mechSuspensions = new List<MechSuspension>();
     [NonSerialized] public List<WheelJoint2D> wheels = new List<WheelJoint2D>();
-    [NonSerialized] public int currentMovingDirection;
 
     public Action<float> OnMove;
     public Action OnStop;
@@ -33,8 +31,6 @@ public class AdminVehicle : VehicleBase
     protected override void OnConstructed()
     {
         if (!this) return;
-        constructed = true;
-        SetDirection(direction, true);
         base.OnConstructed();
         SetKinematic();
     }
@@ -42,7 +38,6 @@ public class AdminVehicle : VehicleBase
     /// <summary>Drives in a world x direction (-1, 0, 1) at the speed of its parts.</summary>
     public void MoveInDirection(int direction)
     {
-        currentMovingDirection = direction;
         float speed;
         currentAttributes.TryGetValue(VehicleAttribute.MoveSpeed, out speed);
         if (exhaust) speed *= 1 + exhaust.acceleration;
@@ -59,17 +54,6 @@ public class AdminVehicle : VehicleBase
         else if (OnMove != null)
         {
             OnMove(this.direction == VehicleOrientation.Left ? -direction : direction);
-        }
-    }
-
-    public override void SetSliderValue(float value)
-    {
-        foreach (MechSuspension suspension in mechSuspensions)
-        {
-            if (suspension && suspension.isAlive)
-            {
-                suspension.SetSliderValue(value);
-            }
         }
     }
 }

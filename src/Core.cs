@@ -176,7 +176,6 @@ public class Core : MonoBehaviour
     {
         authData = null;
         sessionID = null;
-        PlayerPrefs.SetInt("login_service", -1);
         PlayerPrefs.Save();
         if (Facebook.Unity.FB.IsLoggedIn)
         {

@@ -6,13 +6,12 @@ using UnityEngine;
 public class GlueJoint2D : MonoBehaviour
 {
     public Rigidbody2D target;
-    public Vector3 offset;
 
     void FixedUpdate()
     {
         if (target)
         {
-            transform.position = target.transform.position + offset;
+            transform.position = target.transform.position;
         }
     }
 }

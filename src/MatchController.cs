@@ -39,7 +39,6 @@ public class MatchController : MonoBehaviour
 
     [HideInInspector]
     public MatchState state;
-    bool won;
 
     void Awake()
     {
@@ -175,7 +174,6 @@ public class MatchController : MonoBehaviour
     void EndMatch(bool win)
     {
         state = MatchState.Finished;
-        won = win;
         CancelInvoke("PeriodicDamage");
         foreach (PlayerVehicle vehicle in vehicles)
         {

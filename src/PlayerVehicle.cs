@@ -14,7 +14,6 @@ public class PlayerVehicle : VehicleBase
     public float motorTorque = 10000;
 
     [NonSerialized] public Driver driver;
-    [NonSerialized] public List<MechSuspension> mechSuspensions = new List<MechSuspension>();
     [NonSerialized] public List<WheelJoint2D> wheels = new List<WheelJoint2D>();
     [NonSerialized] public float motorSpeed;
     [NonSerialized] public int currentMovingDirection;
@@ -28,17 +27,6 @@ public class PlayerVehicle : VehicleBase
     public bool IsMovingBackward { get { return currentMovingDirection != 0 && currentMovingDirection == Backward; } }
     public Vector3 ForwardPoint { get { return body && body.forwardPoint ? body.forwardPoint.position : transform.position; } }
 
-    protected override void Construct()
-    {
-        string bodyName = data != null && data.ContainsKey("b") ? data["b"].ToString() : "0";
-        if (string.IsNullOrEmpty(bodyName) || bodyName == "0")
-        {
-            base.Construct();
-            return;
-        }
-        BundlesManager.Load<BodyBase>(bodyName, ConstructBody);
-    }
-
     protected override void ConstructBody(BodyBase bodyObject)
     {
         wheels.Clear();
@@ -49,8 +37,6 @@ public class PlayerVehicle : VehicleBase
     protected override void OnConstructed()
     {
         if (!this) return;
-        constructed = true;
-        SetDirection(direction, true);
         base.OnConstructed();
         if (body)
         {
@@ -124,18 +110,6 @@ public class PlayerVehicle : VehicleBase
     {
         base.RemoveMod(mod);
         ApplyMotor();
-    }
-
-    /// <summary>The mechanism control moves every mechanism suspension alive.</summary>
-    public override void SetSliderValue(float value)
-    {
-        foreach (MechSuspension suspension in mechSuspensions)
-        {
-            if (suspension && suspension.isAlive)
-            {
-                suspension.SetSliderValue(value);
-            }
-        }
     }
 
     public override void Death()

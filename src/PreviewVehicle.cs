@@ -28,22 +28,9 @@ public class PreviewVehicle : VehicleBase
         base.Construct(data, preload);
     }
 
-    protected override void Construct()
-    {
-        string bodyName = data != null && data.ContainsKey("b") ? data["b"].ToString() : "0";
-        if (string.IsNullOrEmpty(bodyName) || bodyName == "0")
-        {
-            base.Construct();
-            return;
-        }
-        BundlesManager.Load<BodyBase>(bodyName, ConstructBody);
-    }
-
     protected override void OnConstructed()
     {
         if (!this) return;
-        constructed = true;
-        SetDirection(direction, true);
         base.OnConstructed();
         if (mainPreviewCar)
         {

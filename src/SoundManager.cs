@@ -32,7 +32,6 @@ public static class SoundManager
 
     public static void SetSounds(bool state)
     {
-        PlayerPrefs.SetInt("sounds", state ? 1 : 0);
         foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
         {
             if (source.tag != "Music")
@@ -44,7 +43,6 @@ public static class SoundManager
 
     public static void SetMusic(bool state)
     {
-        PlayerPrefs.SetInt("music", state ? 1 : 0);
         foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
         {
             if (source.tag == "Music")

@@ -1,12 +1,11 @@
 /*
- * A part as the bot's car builder sees it: its slot type and size, its rating from the lab data, and
+ * A part as the bot's car builder sees it: its slot type, its rating from the lab data, and
  * what the lab data says of its kind (body type, melee or ranged, controllable, position).
  */
 public class StructedDetail
 {
     public string key;
     public BodySlot.Type type;
-    public BodySlot.Size size;
     public int rating;
     public BodyBase.Type bodyType;
     public bool isMelee;
@@ -17,7 +16,6 @@ public class StructedDetail
     {
         this.key = key;
         this.type = type;
-        this.size = size;
         if (Laboratory.labData.ContainsKey(key))
         {
             rating = Laboratory.labData[key]["r"].ToInt();

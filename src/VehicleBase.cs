@@ -23,6 +23,7 @@ public class VehicleBase : Photon.MonoBehaviour
     [HideInInspector] public VehicleAttributes attributes = new VehicleAttributes();
     [HideInInspector] public VehicleAttributes currentAttributes = new VehicleAttributes();
     [NonSerialized] public int detailsInLoad;
+    [NonSerialized] public List<MechSuspension> mechSuspensions = new List<MechSuspension>();
     [HideInInspector] public string flagCode;
     [HideInInspector] public int level;
     public JsonData data;
@@ -89,8 +90,17 @@ public class VehicleBase : Photon.MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Loads the body named in the data from the bundles and builds it; with no body the car is built empty.
+    /// </summary>
     protected virtual void Construct()
     {
+        string bodyName = data != null && data.ContainsKey("b") ? data["b"].ToString() : "0";
+        if (!string.IsNullOrEmpty(bodyName) && bodyName != "0")
+        {
+            BundlesManager.Load<BodyBase>(bodyName, ConstructBody);
+            return;
+        }
         partsCount = 0;
         OnConstructed();
     }
@@ -102,7 +112,6 @@ public class VehicleBase : Photon.MonoBehaviour
         {
             return;
         }
-        partsCount = 0;
         body = Utils.Instantiate(bodyObject, transform, true, true, false);
         body.Construct(this);
     }
@@ -110,6 +119,8 @@ public class VehicleBase : Photon.MonoBehaviour
     protected virtual void OnConstructed()
     {
         if (!this) return;
+        constructed = true;
+        SetDirection(direction, true);
         CollectAttributes();
         if (OnConstruct != null) OnConstruct(this);
     }
@@ -254,8 +265,17 @@ public class VehicleBase : Photon.MonoBehaviour
         body.DestroyedRPC();
     }
 
+    /// <summary>
+    /// The mechanism control moves every mechanism suspension alive.
+    /// </summary>
     public virtual void SetSliderValue(float value)
     {
-
+        foreach (MechSuspension suspension in mechSuspensions)
+        {
+            if (suspension && suspension.isAlive)
+            {
+                suspension.SetSliderValue(value);
+            }
+        }
     }
 }

@@ -133,9 +133,7 @@ namespace GameServerStandIn
 
         JsonData Updates(Request req)
         {
-            JsonData r = Ok();
-            r["gold"] = req.player.gold;
-            r["silver"] = req.player.silver;
+            JsonData r = Money(req.player);
             r["version"] = GameVersion;
             if (req.d.ContainsKey("chat")) r["chat"] = ChatCheck(req.player, req.d["chat"]);
             r["messages"] = NewMessages(req.player);

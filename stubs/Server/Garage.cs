@@ -77,10 +77,8 @@ namespace GameServerStandIn
             if (p.gold < (int)price["g"] || p.silver < (int)price["s"]) return Error("no_currency");
             p.gold -= (int)price["g"];
             p.silver -= (int)price["s"];
-            JsonData r = Ok();
+            JsonData r = Money(p);
             r["car"] = AddCar(p, Lab["start"]);
-            r["gold"] = p.gold;
-            r["silver"] = p.silver;
             return r;
         }
     }

@@ -44,12 +44,10 @@ namespace GameServerStandIn
             string error = action(req, data, part);
             if (error != null) return Error(error);
             car["details"][key] = part.count + "-" + part.level + "-" + part.end;
-            JsonData r = Ok();
+            JsonData r = Money(req.player);
             r["c"] = part.count;
             r["l"] = part.level;
             r["t"] = part.end;
-            r["gold"] = req.player.gold;
-            r["silver"] = req.player.silver;
             return r;
         }
 
@@ -120,10 +118,7 @@ namespace GameServerStandIn
             if (carId == null || !req.player.cars.ContainsKey(carId)) return Error("er_bad_request");
             if (!Pay(req.player, gold, silver)) return Error("no_currency");
             record(req.player.cars[carId]["purchases"]);
-            JsonData r = Ok();
-            r["gold"] = req.player.gold;
-            r["silver"] = req.player.silver;
-            return r;
+            return Money(req.player);
         }
 
         JsonData BuyFlag(Request req) => Purchase(req, (int)Configs["flag_price"], 0, p => p["flag"] = Str(req.d, "key"));

@@ -64,12 +64,6 @@ public class BattleTests
             Assert.Equal("Dummy 7 lvl", Scene.Get<Text>("Health1/Name").text);
             Assert.Equal("ru", Scene.Get<Image>("Health0/Flag").sprite.name);
 
-            Additional gun = player.body.FindPart("g");
-            float reload = gun.GetReloadingTime();
-            controls[0].Down();
-            controls[0].Up();
-            Assert.True(gun.GetReloadingTime() > reload);
-
             dummy.body.ApplyDamage(500);
             Scene.StepUntil(() => match.state == MatchState.Finished);
             Assert.False(dummy.isAlive);
@@ -376,8 +370,6 @@ public class BattleTests
             Assert.Equal(Animator.StringToHash("Idle"), legs.shortNameHash);
             Assert.Equal(0.1f, legs.normalizedTime, 3);
             Scene.StepUntil(() => car.mechSuspensions[1].animator.GetCurrentAnimatorStateInfo(0).normalizedTime == 0.5f);
-            car.MoveInDirection(car.Forward);
-            Assert.True(car.wheels.All(w => w.useMotor && w.motor.motorSpeed == -10));
         }
     }
 

@@ -88,7 +88,7 @@ public class SignInTests
         using (GameServer server = Open())
         {
             Scene.SignUp(server, "cat@example.com", "meow", "Cat");
-            Core.OnLogout();
+            Scene.Get<Profile>().Logout();
             Scene.StepUntil(() => Scene.root && Scene.Find("Login").activeSelf && !Scene.Find("Overlay").activeSelf);
             var login = Scene.Get<LoginPanel>();
 
@@ -153,7 +153,7 @@ public class SignInTests
             Assert.Equal(AuthService.FaceBook, Core.service);
             Assert.Equal(System.Environment.UserName, Core.user["name"].ToString());
 
-            Core.OnLogout();
+            Scene.Get<Profile>().Logout();
             Scene.StepUntil(() => Scene.root && Scene.Find("Login").activeSelf && !Scene.Find("Overlay").activeSelf);
             Scene.Get<LoginPanel>().Button_GPLogin(true);
             Scene.StepUntil(() => Core.isAuthorized);
