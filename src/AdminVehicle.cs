@@ -35,7 +35,9 @@ public class AdminVehicle : VehicleBase
         SetKinematic();
     }
 
-    /// <summary>Drives in a world x direction (-1, 0, 1) at the speed of its parts.</summary>
+    /// <summary>
+    /// Drives in a world x direction (-1, 0, 1) at the speed of its parts.
+    /// </summary>
     public void MoveInDirection(int direction)
     {
         float speed;

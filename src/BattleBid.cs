@@ -12,7 +12,9 @@ public class BattleBid : MonoBehaviour
 
     string roomName;
 
-    /// <summary>Shows a bid of the server's list: {"room", "name", "rating"}.</summary>
+    /// <summary>
+    /// Shows a bid of the server's list: {"room", "name", "rating"}.
+    /// </summary>
     public void Init(JsonData data)
     {
         roomName = data["room"].ToString();

@@ -32,7 +32,9 @@ public static class BundlesManager
         return null;
     }
 
-    /// <summary>The bundle from memory, else from the cache folder; null when it was never downloaded.</summary>
+    /// <summary>
+    /// The bundle from memory, else from the cache folder; null when it was never downloaded.
+    /// </summary>
     static AssetBundle FromCache(string name)
     {
         AssetBundle bundle;
@@ -52,7 +54,9 @@ public static class BundlesManager
         return bundle;
     }
 
-    /// <summary>Makes sure the bundle is loaded, downloading it when it is not cached.</summary>
+    /// <summary>
+    /// Makes sure the bundle is loaded, downloading it when it is not cached.
+    /// </summary>
     static IEnumerator Fetch(string name)
     {
         while (loading.Contains(name)) yield return null;
@@ -89,7 +93,9 @@ public static class BundlesManager
         if (onComplete != null) onComplete();
     }
 
-    /// <summary>An asset of a loaded bundle; with fromCache a bundle downloaded earlier is read from the cache folder.</summary>
+    /// <summary>
+    /// An asset of a loaded bundle; with fromCache a bundle downloaded earlier is read from the cache folder.
+    /// </summary>
     public static T Get<T>(string name, bool fromCache = false) where T : Object
     {
         AssetBundle bundle = Find(name);

@@ -55,7 +55,9 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         }
     }
 
-    /// <summary>{"contacts": [{"id", "name", "unread", "messages": [{"text", "in", "time"}]}], "ignored": [id]}</summary>
+    /// <summary>
+    /// {"contacts": [{"id", "name", "unread", "messages": [{"text", "in", "time"}]}], "ignored": [id]}
+    /// </summary>
     void OnData(JsonData response)
     {
         if (!this || !PHP.IsSuccess(response, false)) return;
@@ -77,13 +79,17 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         Refresh();
     }
 
-    /// <summary>Asks for the players online and lists them.</summary>
+    /// <summary>
+    /// Asks for the players online and lists them.
+    /// </summary>
     public void RefreshOnline()
     {
         PHP.Request(PHPAction.ChatGetOnline, null, OnOnline);
     }
 
-    /// <summary>{"players": [{"id", "name", "state"}]}</summary>
+    /// <summary>
+    /// {"players": [{"id", "name", "state"}]}
+    /// </summary>
     void OnOnline(JsonData response)
     {
         if (!this || !PHP.IsSuccess(response, false)) return;
@@ -104,7 +110,9 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         }
     }
 
-    /// <summary>The contact with this player; an ignored one only when includeIgnored.</summary>
+    /// <summary>
+    /// The contact with this player; an ignored one only when includeIgnored.
+    /// </summary>
     public static Contact GetContact(string id, bool includeIgnored = false)
     {
         if (!includeIgnored && IsIgnored(id)) return null;
@@ -138,7 +146,9 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         }
     }
 
-    /// <summary>Private messages of an update: [{"id", "name", "text"}]; those from ignored players are dropped.</summary>
+    /// <summary>
+    /// Private messages of an update: [{"id", "name", "text"}]; those from ignored players are dropped.
+    /// </summary>
     public static void OnMessages(JsonData messages)
     {
         foreach (JsonData m in messages)

@@ -114,7 +114,9 @@ public class Core : MonoBehaviour
         Instance.InvokeRepeating("RequestUpdates", GameSettings.FastUpdateDilation, GameSettings.FastUpdateDilation);
     }
 
-    /// <summary>The periodic poll: the global chat's cursor goes along, the reply comes back through OnUpdates.</summary>
+    /// <summary>
+    /// The periodic poll: the global chat's cursor goes along, the reply comes back through OnUpdates.
+    /// </summary>
     void RequestUpdates()
     {
         if (!isAuthorized || SceneManager.GetActiveScene().name != "Main")
@@ -130,7 +132,9 @@ public class Core : MonoBehaviour
         PHP.Request(PHPAction.Updates, data);
     }
 
-    /// <summary>Applies to the game whatever a server reply carries: currency, the cars as the server has them, a newer version, chat, private messages, a notice.</summary>
+    /// <summary>
+    /// Applies to the game whatever a server reply carries: currency, the cars as the server has them, a newer version, chat, private messages, a notice.
+    /// </summary>
     public static void OnUpdates(JsonData response)
     {
         if (response == null || !response.IsObject)

@@ -47,7 +47,9 @@ public class Gui : MonoBehaviour
         }
     }
 
-    /// <summary>The menu once signed in, the sign-in screen before.</summary>
+    /// <summary>
+    /// The menu once signed in, the sign-in screen before.
+    /// </summary>
     public static void ShowMenu(bool state)
     {
         if (!self)

@@ -170,7 +170,9 @@ public class MatchController : MonoBehaviour
         EndMatch(vehicle != vehicles[0]);
     }
 
-    /// <summary>Stops the fight, reports the result (not in a test drive) and shows it.</summary>
+    /// <summary>
+    /// Stops the fight, reports the result (not in a test drive) and shows it.
+    /// </summary>
     void EndMatch(bool win)
     {
         state = MatchState.Finished;
@@ -209,7 +211,9 @@ public class MatchController : MonoBehaviour
         }
     }
 
-    /// <summary>Gives up a fight still running (a loss), then goes back to the main scene.</summary>
+    /// <summary>
+    /// Gives up a fight still running (a loss), then goes back to the main scene.
+    /// </summary>
     public void LeaveMatch()
     {
         if (state == MatchState.InProgress && !testMode)
@@ -269,7 +273,9 @@ public class MatchController : MonoBehaviour
         PhrasesMenu.SetPhrases(phrases);
     }
 
-    /// <summary>The local driver says the phrase.</summary>
+    /// <summary>
+    /// The local driver says the phrase.
+    /// </summary>
     public static void SendPhrase(string phrase)
     {
         if (self && self.vehicles[0].driver)

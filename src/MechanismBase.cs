@@ -45,7 +45,9 @@ public class MechanismBase : Additional
         }
     }
 
-    /// <summary>Fires every weapon alive in its slots.</summary>
+    /// <summary>
+    /// Fires every weapon alive in its slots.
+    /// </summary>
     public override void Action()
     {
         if (!isAlive)

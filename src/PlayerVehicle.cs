@@ -21,7 +21,9 @@ public class PlayerVehicle : VehicleBase
     public Action<float> OnMove;
     public Action OnStop;
 
-    /// <summary>The world x direction the car faces: -1 facing left, 1 facing right.</summary>
+    /// <summary>
+    /// The world x direction the car faces: -1 facing left, 1 facing right.
+    /// </summary>
     public int Forward { get { return direction == VehicleOrientation.Left ? -1 : 1; } }
     public int Backward { get { return -Forward; } }
     public bool IsMovingBackward { get { return currentMovingDirection != 0 && currentMovingDirection == Backward; } }
@@ -44,7 +46,9 @@ public class PlayerVehicle : VehicleBase
         }
     }
 
-    /// <summary>Drives in a world x direction (Forward, Backward or 0 to stop).</summary>
+    /// <summary>
+    /// Drives in a world x direction (Forward, Backward or 0 to stop).
+    /// </summary>
     public void MoveInDirection(int direction)
     {
         currentMovingDirection = direction;
@@ -59,7 +63,9 @@ public class PlayerVehicle : VehicleBase
         }
     }
 
-    /// <summary>The speed of the parts, the reverse multiplier backward, the boost while an exhaust runs, then the limit.</summary>
+    /// <summary>
+    /// The speed of the parts, the reverse multiplier backward, the boost while an exhaust runs, then the limit.
+    /// </summary>
     float Speed()
     {
         float speed;

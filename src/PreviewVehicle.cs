@@ -40,7 +40,9 @@ public class PreviewVehicle : VehicleBase
         }
     }
 
-    /// <summary>Finished when every required slot holds a part.</summary>
+    /// <summary>
+    /// Finished when every required slot holds a part.
+    /// </summary>
     public bool IsFinished()
     {
         if (!body) return false;
@@ -51,7 +53,9 @@ public class PreviewVehicle : VehicleBase
         return true;
     }
 
-    /// <summary>Clears the highlight; with a detail key, highlights every slot the part fits, showing it there.</summary>
+    /// <summary>
+    /// Clears the highlight; with a detail key, highlights every slot the part fits, showing it there.
+    /// </summary>
     public void HightlightDetail(string key)
     {
         if (!body) return;
@@ -78,7 +82,9 @@ public class PreviewVehicle : VehicleBase
         });
     }
 
-    /// <summary>Puts the selected hangar detail into the slot of the part clicked and rebuilds the car.</summary>
+    /// <summary>
+    /// Puts the selected hangar detail into the slot of the part clicked and rebuilds the car.
+    /// </summary>
     public void SelectSlot(Additional additional)
     {
         if (!Hangar.selectedDetail || !additional.slot || !Hangar.currentDetails.ContainsKey(Hangar.selectedDetail.key))

@@ -12,7 +12,9 @@ public class RatingPanel : MonoBehaviour
     public Text rating;
     public GameObject mine;
 
-    /// <summary>A row of the server's list: {"r": place from 0, "name", "mmr"}.</summary>
+    /// <summary>
+    /// A row of the server's list: {"r": place from 0, "name", "mmr"}.
+    /// </summary>
     public void Init(JsonData data, bool isMine)
     {
         position.text = (data["r"].ToInt() + 1).ToString();

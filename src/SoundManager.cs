@@ -13,7 +13,9 @@ public static class SoundManager
         Play(GameSettings.ButtonClickSound);
     }
 
-    /// <summary>Starts the clip on a new source, muted while sounds are off; a looping one lives until stopped and destroyed by its owner.</summary>
+    /// <summary>
+    /// Starts the clip on a new source, muted while sounds are off; a looping one lives until stopped and destroyed by its owner.
+    /// </summary>
     public static AudioSource Play(AudioClip clip, float volume = 1, bool loop = false)
     {
         GameObject go = new GameObject("Sound");

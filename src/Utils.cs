@@ -20,7 +20,7 @@ public static class Utils
     public static T Instantiate<T>(this T prefab, Transform parent, bool resetPosition = false, bool resetRotation = false, bool resetScale = false) where T : Object
     {
         T clone = Object.Instantiate(prefab, parent, false);
-        Transform t = clone is GameObject go ? go.transform : (clone as Component)?.transform;
+        Transform t = clone is GameObject go ? go.transform : ((Component)(Object)clone).transform;
         if (t)
         {
             if (resetPosition) t.localPosition = Vector3.zero;
@@ -60,7 +60,9 @@ public static class Utils
         }
     }
 
-    /// <summary>The first T on the object or one above it; inactive objects count only when asked.</summary>
+    /// <summary>
+    /// The first T on the object or one above it; inactive objects count only when asked.
+    /// </summary>
     public static T GetComponentInParentRecursively<T>(this Component c, bool includeInactive = false)
     {
         for (Transform t = c.transform; t; t = t.parent)
@@ -104,7 +106,11 @@ public static class Utils
     /// </summary>
     public static void AddCollisionTranlaters(Transform root, Additional additional)
     {
-        CollisionTranslater translater = root.GetComponent<CollisionTranslater>() ?? root.gameObject.AddComponent<CollisionTranslater>();
+        CollisionTranslater translater = root.GetComponent<CollisionTranslater>();
+        if (!translater)
+        {
+            translater = root.gameObject.AddComponent<CollisionTranslater>();
+        }
         translater.additional = additional;
         AddChildTranslaters(root, translater);
     }
@@ -115,7 +121,11 @@ public static class Utils
         {
             Transform child = t.GetChild(i);
             if (child.GetComponent<Additional>()) continue;
-            CollisionTranslater translater = child.GetComponent<CollisionTranslater>() ?? child.gameObject.AddComponent<CollisionTranslater>();
+            CollisionTranslater translater = child.GetComponent<CollisionTranslater>();
+            if (!translater)
+            {
+                translater = child.gameObject.AddComponent<CollisionTranslater>();
+            }
             translater.parent = parent;
             AddChildTranslaters(child, translater);
         }
@@ -150,7 +160,9 @@ public static class Utils
         return true;
     }
 
-    /// <summary>Puts the value under key into value, converted to its type; false when there is none.</summary>
+    /// <summary>
+    /// Puts the value under key into value, converted to its type; false when there is none.
+    /// </summary>
     public static bool TryGet<T>(this JsonData data, string key, ref T value)
     {
         JsonData found;
@@ -195,7 +207,9 @@ public static class Utils
         return dateTime.Date == DateTime.Now.Date ? dateTime.ToString("HH:mm") : dateTime.ToString("dd.MM.yy HH:mm");
     }
 
-    /// <summary>"1:02:03" for 3723 seconds, with days in front when there are any ("2d 0:00:05").</summary>
+    /// <summary>
+    /// "1:02:03" for 3723 seconds, with days in front when there are any ("2d 0:00:05").
+    /// </summary>
     public static string FormatTimeLeft(int seconds)
     {
         if (seconds < 0) seconds = 0;
@@ -204,21 +218,27 @@ public static class Utils
         return span.Days > 0 ? span.Days + "d " + time : time;
     }
 
-    /// <summary>Gold that finishes a research with this many seconds left: the config's price of a second, rounded up.</summary>
+    /// <summary>
+    /// Gold that finishes a research with this many seconds left: the config's price of a second, rounded up.
+    /// </summary>
     public static int TimeToGold(int seconds)
     {
         if (seconds <= 0) return 0;
         return Mathf.Max(1, Mathf.CeilToInt(seconds * GameSettings.GoldForSecond));
     }
 
-    /// <summary>Turns unit prices into what count parts sell for: the config's share of their price.</summary>
+    /// <summary>
+    /// Turns unit prices into what count parts sell for: the config's share of their price.
+    /// </summary>
     public static void DetailSellPrice(int count, ref int gold, ref int silver)
     {
         gold = Mathf.FloorToInt(gold * count * GameSettings.DetailSellPrice);
         silver = Mathf.FloorToInt(silver * count * GameSettings.DetailSellPrice);
     }
 
-    /// <summary>True with the given chance in percent.</summary>
+    /// <summary>
+    /// True with the given chance in percent.
+    /// </summary>
     public static bool Chance(float percent)
     {
         return Random.value * 100f < percent;

@@ -105,7 +105,9 @@ public class VehicleBase : Photon.MonoBehaviour
         OnConstructed();
     }
 
-    /// <summary>Puts a copy of the body prefab under the car and builds it with its parts.</summary>
+    /// <summary>
+    /// Puts a copy of the body prefab under the car and builds it with its parts.
+    /// </summary>
     protected virtual void ConstructBody(BodyBase bodyObject)
     {
         if (!this || !bodyObject)

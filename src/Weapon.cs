@@ -68,7 +68,9 @@ public class Weapon : Additional
         }
     }
 
-    /// <summary>Aims the rotatable from the slider: minAngle at 0, maxAngle at 1.</summary>
+    /// <summary>
+    /// Aims the rotatable from the slider: minAngle at 0, maxAngle at 1.
+    /// </summary>
     protected override void Update()
     {
         base.Update();
@@ -107,13 +109,17 @@ public class Weapon : Additional
         return lastCrit;
     }
 
-    /// <summary>Shows the damage dealt at the hit point (replicated to the other client).</summary>
+    /// <summary>
+    /// Shows the damage dealt at the hit point (replicated to the other client).
+    /// </summary>
     public virtual void OnHit(Vector3 position, float damage, bool isCrit, bool hasArmor, bool direct)
     {
         MakeFlyDamage(position, damage, isCrit, hasArmor && direct);
     }
 
-    /// <summary>The part's stats with its damage and, when it can, its critical hits.</summary>
+    /// <summary>
+    /// The part's stats with its damage and, when it can, its critical hits.
+    /// </summary>
     public override Dictionary<string, string> GetListOfParams()
     {
         Dictionary<string, string> res = base.GetListOfParams();
@@ -126,7 +132,9 @@ public class Weapon : Additional
         return res;
     }
 
-    /// <summary>Shows a miss at the weapon.</summary>
+    /// <summary>
+    /// Shows a miss at the weapon.
+    /// </summary>
     public virtual void OnMiss(object target)
     {
         MakeFlyDamage(transform.position, 0, false, false);

@@ -15,7 +15,9 @@ public class WheelBase : Additional
     [HideInInspector]
     public WheelJoint2D joint;
 
-    /// <summary>Joins the wheel to the car at the anchor, one of the wheels the car's motor drives.</summary>
+    /// <summary>
+    /// Joins the wheel to the car at the anchor, one of the wheels the car's motor drives.
+    /// </summary>
     public void JoinTo(Vector2 anchor)
     {
         joint = vehicle.gameObject.AddComponent<WheelJoint2D>();
