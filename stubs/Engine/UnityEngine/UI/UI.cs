@@ -139,9 +139,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Scrollbar : Selectable
-	{
-	}
+	public class Scrollbar : Selectable { }
 
 	public class ScrollRect : UIBehaviour
 	{
