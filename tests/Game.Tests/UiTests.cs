@@ -254,27 +254,27 @@ public class UiTests
     }
 
     [Fact]
-    public void TheCustomAdPanelShowsAnAdSlidesInAndOutAndOpensItsUrl()
+    public void TheMenuShowsTheCustomAdsInTurnEachForItsDurationAndTheButtonOpensTheShownOnesUrl()
     {
-        using (GameServer server = Scene.Start())
+        using (GameServer server = Scene.SignedIn())
         {
-            var ads = ScriptableObject.CreateInstance<CustomAdsObject>();
-            ads.list.Add(new CustomAd { title = "hello", url = "https://example.com/ad", textColor = Color.green });
-            var panel = Add<RectTransform>("Ad").gameObject.AddComponent<CustomAdPanel>();
-            panel.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 50);
-            panel.speed = 1000;
-            panel.image = Add<Image>();
-            panel.text = Add<Text>("Title").gameObject.AddComponent<Localization>();
-            panel.Init(ads.list[0]);
-            Assert.Equal("Hello!", panel.text.text.text);
-            Assert.Equal(Color.green, panel.text.text.color);
-            Assert.Equal(new Vector3(100, 0, 0), panel.transform.localPosition);
-            panel.Show();
-            Scene.StepUntil(() => panel.transform.localPosition == Vector3.zero);
-            panel.Hide();
-            Scene.StepUntil(() => panel.transform.localPosition == new Vector3(-100, 0, 0));
-            panel.OnButtonClick();
-            Assert.Equal("https://example.com/ad", Application.openedUrls.Last());
+            var first = Scene.Get<CustomAdPanel>("Menu/Ads/Ad0");
+            var second = Scene.Get<CustomAdPanel>("Menu/Ads/Ad1");
+            Assert.Equal("New cars in the laboratory!", first.text.text.text);
+            Assert.Equal(new Color(1, 0.8f, 0, 1), first.text.text.color);
+            Scene.StepUntil(() => first.transform.localPosition == Vector3.zero);
+
+            Scene.StepUntil(() => second.text.text.text == "Join the community!");
+            float shownAt = Time.time;
+            Assert.Equal(new Vector3(100, 0, 0), second.transform.localPosition);
+            Scene.StepUntil(() => second.transform.localPosition == Vector3.zero);
+            Assert.Equal(new Vector3(-100, 0, 0), first.transform.localPosition);
+            Scene.Click(second);
+            Assert.Equal("https://example.com/community", Application.openedUrls.Last());
+
+            Scene.StepUntil(() => first.transform.localPosition.x > 0);
+            Assert.Equal(Scene.Get<CustomAds>().ads.adDuration, Time.time - shownAt, 1);
+            Assert.Equal("New cars in the laboratory!", first.text.text.text);
         }
     }
 }
