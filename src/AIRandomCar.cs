@@ -259,7 +259,7 @@ public class AIRandomCar : MonoBehaviour
             {
                 foreach (StructedDetail actualDetail in item.Value)
                 {
-                    if (actualDetail.rating == rating)
+                    if (Mathf.Abs(actualDetail.rating - rating) <= add_rating_difference)
                     {
                         switch (type)
                         {

@@ -78,8 +78,8 @@ public class BattlesList : Photon.MonoBehaviour, IAwakeable {
 		}
 	}
 
-	private void OnApplicationFocus(bool pause) {
-		if (!pause && !PhotonNetwork.connected) {
+	private void OnApplicationFocus(bool focus) {
+		if (focus && !PhotonNetwork.connected) {
 			ChangeRegion(PhotonNetwork.networkingPeer.CloudRegion, true);
 		}
 	}

@@ -19,7 +19,7 @@ public class BoundsLimiter : MonoBehaviour
         }
 
         Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
-        Bounds bounds = new Bounds();
+        Bounds bounds = renderers.Length > 0 ? renderers[0].bounds : new Bounds();
 
         foreach (var r in renderers)
         {
@@ -32,10 +32,10 @@ public class BoundsLimiter : MonoBehaviour
         float sY = bounds.extents.y * 2f;
 
         float scaleX = (bounds.min.x - transform.position.x - minExtents.x + sX) / sX;
-        scaleX = Mathf.Min(scaleX, (maxExtents.x - bounds.max.x - transform.position.x + sX) / sX);
+        scaleX = Mathf.Min(scaleX, (maxExtents.x - bounds.max.x + transform.position.x + sX) / sX);
 
         float scaleY = (bounds.min.y - transform.position.y - minExtents.y + sY) / sY;
-        scaleY = Mathf.Min(scaleY, (maxExtents.y - bounds.max.y - transform.position.y + sY) / sY);
+        scaleY = Mathf.Min(scaleY, (maxExtents.y - bounds.max.y + transform.position.y + sY) / sY);
 
         float scale = Mathf.Clamp(Mathf.Min(scaleX, scaleY), minScale, maxScale);
 

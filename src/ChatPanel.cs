@@ -61,7 +61,7 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         username.text = name;
         input.text = string.Empty;
         avatar.texture = null;
-        BundlesManager.TryLoadAvatar(id, OnTryLoadAvatar);
+        BundlesManager.TryLoadAvatar(id, www => { if (userId == id) OnTryLoadAvatar(www); });
         grid.RemoveChildren();
 
         var contact = ChatContacts.GetContact(id, true);

@@ -43,6 +43,7 @@ public class ChatProfile : MonoBehaviour, IAwakeable
         cars.Clear();
         grid.RemoveChildren();
         username.text = name;
+        if (avatar.texture) Destroy(avatar.texture);
         avatar.texture = null;
         BundlesManager.TryLoadAvatar(id, OnTryLoadAvatar);
         loading.SetActive(true);

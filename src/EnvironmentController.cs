@@ -44,7 +44,7 @@ public class EnvironmentController : MonoBehaviour
                 float currentIndexRaw = (cameraX - item.initialPosition.x) / scaledWidth;
                 int currentIndex = Mathf.FloorToInt(currentIndexRaw);
 
-                int count = Mathf.CeilToInt(size / item.width);
+                int count = Mathf.CeilToInt(size / scaledWidth);
                 int startIndex = currentIndex - Mathf.CeilToInt(count / 2f);
                 int endIndex = currentIndex + Mathf.CeilToInt(count / 2f) + 1;
 
@@ -55,7 +55,7 @@ public class EnvironmentController : MonoBehaviour
 
                     if (!parallaxRepeater)
                     {
-                        Vector3 pos = new Vector3(i * scaledWidth, item.initialPosition.y, item.initialPosition.z);
+                        Vector3 pos = new Vector3(item.initialPosition.x + i * scaledWidth, item.initialPosition.y, item.initialPosition.z);
                         parallaxRepeater = Instantiate(item) as ParallaxRepeater;
                         parallaxRepeater.initialPosition = pos;
                         parallaxRepeater.transform.SetParent(transform);

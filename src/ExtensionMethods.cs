@@ -164,11 +164,14 @@ public class PHP : MonoBehaviour
 				if (tries == maxTries)
 				{
 					string errorString = uwr.url + " " + uwr.error;
+					uwr.Dispose();
+					currentRequests.Remove(action);
 					ConfirmPanel.Show(Localization.Get("er_connection"));
 					throw new System.Exception(errorString);
 				}
 				else
 				{
+					uwr.Dispose();
 					tries++;
 				}
 			}
@@ -177,6 +180,7 @@ public class PHP : MonoBehaviour
 				tries = maxTries + 1;
 				string urlString = uwr.url;
 				string respString = uwr.downloadHandler.text;
+				uwr.Dispose();
 				if (log)
 				{
 					Debug.Log(action+" "+respString);
@@ -188,6 +192,7 @@ public class PHP : MonoBehaviour
 				}
 				catch
 				{
+					currentRequests.Remove(action);
 					ConfirmPanel.Show(Localization.Get("er_connection"));
 					throw new System.Exception(urlString +" Cannot conver to json: " + respString);
 				}

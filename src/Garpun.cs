@@ -227,7 +227,7 @@ public class Garpun : ExtraBase
         }
         if (!launched)
         {
-            name = null;
+            return;
         }
         if (string.IsNullOrEmpty(name))
         {

@@ -124,7 +124,8 @@ public class GlobalChat : MonoBehaviour, IAwakeable
 
 	private void CheckMessagesCallback(JsonData responce)
 	{
-		if (!this) return;
+		if (!this || rooms.Count == 0) return;
+		if (currentRoom < 0 || currentRoom >= rooms.Count) currentRoom = 0;
 		// Replies without a room, or for a room other than the current one, are dropped, so a late
 		// reply for a room just left cannot fill the new room's view.
 		if (!responce.ContainsKey("room")) return;

@@ -22,6 +22,7 @@ public class HangarCategory : MonoBehaviour
 	{
 		transform.RemoveChildren();
 		items.Clear();
+		dummyItems.Clear();
 	}
 	
 	public void Add(string key)
@@ -66,12 +67,12 @@ public class HangarCategory : MonoBehaviour
 	{
 		int currentCount = dummyItems.Count + items.Count;
 		
-		// Above maxCount only the last row is padded: 9 items with rows of 2 gives 9 % 2 = 1
-		// placeholder; at or below maxCount it fills up to maxCount, so 3 items with maxCount 8
+		// Above maxCount only the last row is padded: 10 items with rows of 3 gives 3 - 10 % 3 = 2
+		// placeholders; at or below maxCount it fills up to maxCount, so 3 items with maxCount 8
 		// adds 5.
 		if (items.Count > maxCount)
 		{
-			for (int i = 0; i < currentCount%countInRow; i++)
+			for (int i = 0; i < (countInRow - currentCount % countInRow) % countInRow; i++)
 			{
 				HangarItem current =
 					Utils.Instantiate<HangarItem>(Hangar.self.itemPrefab, transform, false, true);

@@ -395,7 +395,7 @@ public class LabItem : MonoBehaviour, IPointerClickHandler, IEventSystemHandler
 
 	public void ShowInfo()
 	{
-		LabDetailsPanel.Show(Hangar.currentDetails[key]);
+		LabDetailsPanel.Show(info);
 	}
 
 	public void FinishResearch()

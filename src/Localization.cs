@@ -101,7 +101,7 @@ public class Localization : MonoBehaviour
 
 	public static void ClearEmptyFields()
 	{
-		fields.RemoveAll(Utils.IsValid);
+		fields.RemoveAll(field => !field);
 	}
 
 	public static void SetLang(string lang)
@@ -137,6 +137,7 @@ public class Localization : MonoBehaviour
 	{
 		if (!file)
 		{
+			loading = false;
 			return;
 		}
 		dictionary.Clear();

@@ -207,6 +207,7 @@ public class LoginPanel : MonoBehaviour
         }
         else
         {
+            Gui.Loading(false, "loading");
             ConfirmPanel.Show(Localization.Get("cant_feth_account"), null);
         }
     }

@@ -69,7 +69,7 @@ public class Melee : Weapon
         if (damageByVelocity && velocityPart)
         {
             currentVelocity = ((velocityPart.position - lastPosition).x) / Time.fixedDeltaTime;
-            lastPosition = transform.position;
+            lastPosition = velocityPart.position;
         }
 
     }
@@ -103,7 +103,7 @@ public class Melee : Weapon
                 canDamage = false;
                 animationDirection = animationDirection > 0 ? -1 : 0;
             }
-            var currentRotation = rotatable.rotation.eulerAngles;
+            var currentRotation = rotatable.localRotation.eulerAngles;
             currentRotation.z = currentAngle;
             rotatable.localRotation = Quaternion.Euler(currentRotation);
         }
@@ -117,13 +117,13 @@ public class Melee : Weapon
         if (direction == VehicleOrientation.Left && currentVelocity >= 0) return 0;
 
         var vel = Mathf.Abs(currentVelocity);
-        if (vel >= vehicle.body.minVelocityToDamage)
+        if (vel >= minVelocityToDamage)
         {
             var dmg = damage;
-            if (vehicle.body.maxVelocityToDamage != vehicle.body.minVelocityToDamage)
+            if (maxVelocityToDamage != minVelocityToDamage)
             {
-                dmg = Mathf.Lerp(damage, maxDamage, (vel - vehicle.body.minVelocityToDamage) /
-                    (vehicle.body.maxVelocityToDamage - vehicle.body.minVelocityToDamage));
+                dmg = Mathf.Lerp(damage, maxDamage, (vel - minVelocityToDamage) /
+                    (maxVelocityToDamage - minVelocityToDamage));
             }
 
 
@@ -159,7 +159,7 @@ public class Melee : Weapon
         if (isLocal || isControlledByBot)
         {
             var part = other.transform.GetComponentInParentRecursively<Additional>();
-            if (part && !part.immortal && part.vehicle != vehicle && CheckHit(part))
+            if (part && !part.immortal && part.vehicle && part.vehicle != vehicle && CheckHit(part))
             {
                 var damage = GetDamage(part.vehicle.rigidbody2D.velocity.x, part);
                 if (damage > 0)

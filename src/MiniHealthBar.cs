@@ -34,7 +34,7 @@ public class MiniHealthBar : MonoBehaviour {
 
     private void LateUpdate()
     {
-        transform.rotation = Quaternion.identity;
+        if (keepWorldRotation) transform.rotation = Quaternion.identity;
         if (locationAsOffset)
         {
             transform.position = additional.transform.position + additional.healthHolderOffset;

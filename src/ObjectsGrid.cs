@@ -18,7 +18,7 @@ public class ObjectsGrid : MonoBehaviour
 
         for (int i = 0; i < transform.childCount; i++)
         {
-            Vector3 pos = new Vector3(size.x / 2 + size.x * itemInColumn + spacing.x, size.y / 2 + itemInRow * size.y + spacing.y, 0);
+            Vector3 pos = new Vector3(size.x / 2 + (size.x + spacing.x) * itemInColumn, size.y / 2 + itemInRow * (size.y + spacing.y), 0);
 
             Transform child = transform.GetChild(i);
             child.localPosition = pos;

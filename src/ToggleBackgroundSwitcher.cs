@@ -52,6 +52,7 @@ public class ToggleBackgroundSwitcher : MonoBehaviour
 
         if (toggle)
         {
+            toggle.onValueChanged.RemoveListener(Switch);
             toggle.onValueChanged.AddListener(Switch);
             Switch(toggle.isOn);
         }

@@ -57,7 +57,7 @@ public class UIHealth : MonoBehaviour
     void SetHealth()
     {
         progress.Max = vehicle.body.attributes[VehicleAttribute.Health];
-        progress.Value = vehicle.body.attributes[VehicleAttribute.Health];
+        progress.Value = vehicle.body.currentAttributes[VehicleAttribute.Health];
     }
 
     private void OnDamage(VehicleBase vehicle)

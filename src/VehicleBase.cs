@@ -139,7 +139,7 @@ public class VehicleBase : Photon.MonoBehaviour
         {
             level += (int)Laboratory.labData[key]["r"];
         }
-        foreach (string k in data["h"].Keys)
+        if (data["h"].IsObject) foreach (string k in data["h"].Keys)
         {
             key = data["h"][k].ToString();
             if (Laboratory.labData.ContainsKey((key)))
