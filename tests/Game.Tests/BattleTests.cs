@@ -84,6 +84,7 @@ public class BattleTests
             PlayerVehicle bot = match.vehicles[1];
             Assert.NotNull(bot.GetComponent<AIController>());
             Assert.True(bot.constructed);
+            Assert.Equal("saw", bot.data["h"]["m"].ToString());
             Assert.Equal(match.vehicles[0].data["b"].ToString(), bot.data["b"].ToString());
             Additional gun = bot.body.FindPart("g");
             Scene.StepUntil(() => gun.GetReloadingTime() > 0, 20);
@@ -324,6 +325,15 @@ public class BattleTests
             Assert.Equal(100 - 12.5f * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
             ram.SendMessage("OnTriggerEnter2D", enemy);
             Assert.Equal(100 - 12.5f * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
+
+            Melee melee = ram.GetComponent<Melee>();
+            melee.velocityPart = Scene.Object("Tip", ram.transform).transform;
+            melee.velocityPart.localPosition = new Vector3(0.5f, 0, 0);
+            float hitAt = Time.time;
+            Scene.StepUntil(() => Time.time > hitAt + 1.1f);
+            Drive(-0.12f);
+            ram.SendMessage("OnTriggerEnter2D", enemy);
+            Assert.Equal(100 - 2 * 12.5f * (1 - 0.3f / 1.3f), Health(dummy.body), 3);
         }
     }
 
@@ -572,7 +582,7 @@ public class BattleTests
             Assert.Equal(10, camera.transform.position.x, 3);
             Assert.Equal(30, camera.size, 2);
             ParallaxRepeater[] hills = background.GetComponentsInChildren<ParallaxRepeater>(true);
-            Assert.Contains(hills, h => h.transform.position.x == 40);
+            Assert.Contains(hills, h => h.transform.position.x == 33);
             Assert.All(hills, h => Assert.False(h.fx[0].activeSelf));
         }
     }

@@ -55,6 +55,13 @@ public class BattlesTests
             Scene.StepUntil(() => list.roomsCount.text == "1" && !list.allBids.Any(b => b.gameObject.activeSelf));
             Assert.Equal("165", list.pingText.text);
             Assert.Contains("> Korea: 165 ms", Scene.Get<Text>("Menu/Battles/Regions/List").text);
+
+            PhotonNetwork.Disconnect();
+            list.SendMessage("OnApplicationFocus", false);
+            Scene.Step(3);
+            Assert.False(PhotonNetwork.connected);
+            list.SendMessage("OnApplicationFocus", true);
+            Scene.StepUntil(() => PhotonNetwork.connected && PhotonNetwork.networkingPeer.CloudRegion == CloudRegionCode.kr);
         }
     }
 

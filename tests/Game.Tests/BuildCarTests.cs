@@ -78,6 +78,12 @@ public class BuildCarTests
             JsonData serverCar = server.players[0].cars["1_1"];
             Hangar.self.editingVehicleTitle.text = "Speedy";
             Assert.Contains("Speedy", PlayerPrefs.GetString("edited_cars_1"));
+            string url = GameSettings.Instance._phpUrl;
+            GameSettings.Instance._phpUrl = "http://127.0.0.1:1/";
+            Hangar.self.SaveCar();
+            Scene.StepUntil(() => Scene.Message == Localization.Get("er_connection"));
+            GameSettings.Instance._phpUrl = url;
+            Scene.Get<ConfirmPanel>().Ok();
             serverCar["rating"] = 0;
             Hangar.self.SaveCar();
             Scene.StepUntil(() => !Hangar.carEdited);

@@ -64,6 +64,12 @@ public class ChatTests
             chat = Scene.Get<GlobalChat>();
             Assert.Equal(1, chat.roomsDropdown.value);
             Scene.StepUntil(() => chat.container.childCount == 1, 20);
+
+            chat.roomsDropdown.value = 0;
+            Scene.Load("Main");
+            chat = Scene.Get<GlobalChat>();
+            Core.OnUpdates(LitJson.JsonMapper.ToObject("{\"chat\": {\"r\": 1, \"room\": \"main\", \"gl\": 9, \"global\": [[\"Friend\", \"late\"]]}}"));
+            Assert.Equal("Friend: late", chat.lastMessageText.text);
         }
     }
 

@@ -73,6 +73,8 @@ public class HangarTests
             Player player = server.players[0];
             for (int i = 0; i < 3; i++) server.AddCar(player, server.Lab["start"]);
             player.cars[player.id + "_3"]["title"] = "Third";
+            player.cars[player.id + "_3"]["car"]["h"] = new LitJson.JsonData();
+            player.cars[player.id + "_3"]["car"]["h"].SetJsonType(LitJson.JsonType.Array);
             Scene.Relogin();
 
             var scroll = Scene.Get<CarsScroll>();
@@ -95,6 +97,7 @@ public class HangarTests
             Scene.StepUntil(() => Hangar.SelectedCarID == "1_3");
             Assert.Equal("Renamed", player.cars["1_1"]["title"].ToString());
             Assert.Equal("Third", Hangar.self.editingVehicleTitle.text);
+            Scene.StepUntil(() => Hangar.self.carLevel.text == "2 lvl");
             Assert.True(items[2].backSelected.activeSelf);
             Assert.False(items[0].backSelected.activeSelf);
         }

@@ -15,8 +15,20 @@ public class LanguageTests
             Assert.Equal("en", Localization.currentLang);
             Assert.Equal("Google Play", label.text);
             Assert.Equal("en", panel.image.sprite.name);
+            Localization Field()
+            {
+                var field = Scene.Add<UnityEngine.UI.Text>("Field").gameObject.AddComponent<Localization>();
+                field.phrase = "loading";
+                return field;
+            }
+            Localization live = Field(), gone = Field();
+            Scene.Step();
+            Object.Destroy(gone.gameObject);
+            Scene.Step();
+            Localization.ClearEmptyFields();
 
             panel.Next();
+            Assert.Equal("Загрузка", live.text.text);
             Assert.Equal("Загрузка", Localization.Get("loading"));
             Assert.Equal("ru", PlayerPrefs.GetString("lang"));
             panel.Prev();

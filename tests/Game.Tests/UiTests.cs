@@ -240,6 +240,9 @@ public class UiTests
             for (int i = 0; i < 3; i++) Scene.Object("Cell", grid.transform);
             grid.Grid();
             Assert.Equal(new Vector3(5, 15, 0), grid.transform.GetChild(2).localPosition);
+            grid.spacing = new Vector2(2, 3);
+            grid.Grid();
+            Assert.Equal(new Vector3(5, 18, 0), grid.transform.GetChild(2).localPosition);
 
             var limiter = Add<BoundsLimiter>("Limiter");
             var sprite = Scene.Add<SpriteRenderer>("Sprite", limiter.transform);
@@ -248,6 +251,9 @@ public class UiTests
             limiter.maxExtents = new Vector2(1, 1);
             limiter.minScale = 0.1f;
             limiter.maxScale = 2;
+            limiter.Limit();
+            Assert.Equal(0.625f, limiter.transform.localScale.x, 3);
+            limiter.transform.position = new Vector3(3, 1, 0);
             limiter.Limit();
             Assert.Equal(0.625f, limiter.transform.localScale.x, 3);
         }
