@@ -101,12 +101,13 @@ public class BattlesTests
             Scene.StepUntil(() => !PhotonNetwork.inRoom, 30);
             Assert.Equal("The connection timed out", Scene.Message);
             Scene.Yes();
+            Scene.StepUntil(() => !Gui.self.loading.activeSelf);
 
             list.RandomMatch();
             Scene.StepUntil(() => PhotonNetwork.inRoom);
             Scene.StepUntil(() => SceneManager.GetActiveScene().name == "War", 30);
             Assert.True(MatchController.matchWithBot);
-            Assert.True(server.rooms.Last().closed);
+            Scene.StepUntil(() => server.rooms.Last().closed);
         }
     }
 
