@@ -83,7 +83,7 @@ public class BuildCarTests
             Hangar.self.SaveCar();
             Scene.StepUntil(() => Scene.Message == Localization.Get("er_connection"));
             GameSettings.Instance._phpUrl = url;
-            Scene.Get<ConfirmPanel>().Ok();
+            Scene.Yes();
             serverCar["rating"] = 0;
             Hangar.self.SaveCar();
             Scene.StepUntil(() => !Hangar.carEdited);

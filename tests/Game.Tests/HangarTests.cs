@@ -73,8 +73,7 @@ public class HangarTests
             Player player = server.players[0];
             for (int i = 0; i < 3; i++) server.AddCar(player, server.Lab["start"]);
             player.cars[player.id + "_3"]["title"] = "Third";
-            player.cars[player.id + "_3"]["car"]["h"] = new LitJson.JsonData();
-            player.cars[player.id + "_3"]["car"]["h"].SetJsonType(LitJson.JsonType.Array);
+            player.cars[player.id + "_3"]["car"]["h"] = LitJson.JsonMapper.ToObject("[]");
             Scene.Relogin();
 
             var scroll = Scene.Get<CarsScroll>();
