@@ -123,11 +123,11 @@ public class Additional : MonoBehaviour
 			rotation = value;
 			if (horizontal && slot.rotateHorizontal)
 			{
-				base.transform.rotation = Quaternion.Euler(0f, 0f, rotation + ((direction != initialDirection) ? 180 : 0) + slot.horizontalRotation);
+				transform.rotation = Quaternion.Euler(0f, 0f, rotation + ((direction != initialDirection) ? 180 : 0) + slot.horizontalRotation);
 			}
 			else
 			{
-				base.transform.rotation = Quaternion.Euler(0f, 0f, rotation);
+				transform.rotation = Quaternion.Euler(0f, 0f, rotation);
 			}
 		}
 	}
@@ -153,7 +153,7 @@ public class Additional : MonoBehaviour
 	{
 		get
 		{
-			return (bool)vehicle.vPlayer && vehicle.vPlayer.player != null && vehicle.vPlayer.player.IsLocal;
+			return vehicle.vPlayer && vehicle.vPlayer.player != null && vehicle.vPlayer.player.IsLocal;
 		}
 	}
 
@@ -182,10 +182,9 @@ public class Additional : MonoBehaviour
 
 	public virtual void SetSortingOrders()
 	{
-		if ((bool)vehicle)
+		if (vehicle)
 		{
-			SpriteRenderer[] array = GetRenderers();
-			foreach (SpriteRenderer spriteRenderer in array)
+			foreach (SpriteRenderer spriteRenderer in GetRenderers())
 			{
 				// partsCount is bumped before this runs, so later parts draw above earlier ones;
 				// with partsCount 3 every renderer rises by 30.
@@ -199,43 +198,41 @@ public class Additional : MonoBehaviour
 		constructed = true;
 		this.vehicle = vehicle;
 		this.slot = slot;
-		string text = string.Empty;
+		string prefix = string.Empty;
 		ReplaceShaders();
-		if ((bool)healthHolder)
+		if (healthHolder)
 		{
 			healthHolderOffset = healthHolder.localPosition;
 		}
 		// Only parts on a slot are moved; a root part stays where it is.
-		if ((bool)slot)
+		if (slot)
 		{
-			if ((bool)vehicle.vPreview)
+			if (vehicle.vPreview)
 			{
-				base.transform.position = new Vector3(slot.transform.position.x, slot.transform.position.y, slot.transform.position.z);
+				transform.position = new Vector3(slot.transform.position.x, slot.transform.position.y, slot.transform.position.z);
 			}
 			else
 			{
-				base.transform.position = slot.transform.position;
+				transform.position = slot.transform.position;
 			}
 			Rotation = slot.transform.rotation.eulerAngles.z;
 			// Passed to every child slot's Construct; a root part passes an empty string.
-			text = slot.MakePrefix();
+			prefix = slot.MakePrefix();
 			// horizontalDetails show only on a horizontally rotating body slot; onMechDetails show
 			// in every other case.
-			bool flag = slot.owner is BodyBase && slot.rotateHorizontal;
-			GameObject[] array = horizontalDetails;
-			foreach (GameObject gameObject in array)
+			bool onHorizontalSlot = slot.owner is BodyBase && slot.rotateHorizontal;
+			foreach (GameObject detail in horizontalDetails)
 			{
-				if ((bool)gameObject)
+				if (detail)
 				{
-					gameObject.SetActive(flag);
+					detail.SetActive(onHorizontalSlot);
 				}
 			}
-			array = onMechDetails;
-			foreach (GameObject gameObject2 in array)
+			foreach (GameObject detail in onMechDetails)
 			{
-				if ((bool)gameObject2)
+				if (detail)
 				{
-					gameObject2.SetActive(!flag);
+					detail.SetActive(!onHorizontalSlot);
 				}
 			}
 		}
@@ -253,10 +250,10 @@ public class Additional : MonoBehaviour
 			// Set before any child constructs, because a child may report back before this loop
 			// ends.
 			detailsInLoad = slots.Count;
-			foreach (BodySlot slot2 in slots)
+			foreach (BodySlot childSlot in slots)
 			{
-				slot2.owner = this;
-				slot2.Construct(vehicle, text);
+				childSlot.owner = this;
+				childSlot.Construct(vehicle, prefix);
 			}
 		}
 		SetControlElements();
@@ -275,14 +272,14 @@ public class Additional : MonoBehaviour
 		}
 		// Player vehicles register only on the owning client; admin vehicles register with
 		// AdminController.
-		if ((bool)vehicle.vPlayer && vehicle.vPlayer.player != null)
+		if (vehicle.vPlayer && vehicle.vPlayer.player != null)
 		{
 			if (isLocal)
 			{
 				MatchController.RegisterWeapon(this);
 			}
 		}
-		else if ((bool)vehicle.vAdmin)
+		else if (vehicle.vAdmin)
 		{
 			AdminController.RegisterWeapon(this);
 		}
@@ -290,21 +287,21 @@ public class Additional : MonoBehaviour
 
 	protected virtual void OnEvent(byte eventcode, object content, int senderid)
 	{
-		object[] array = (object[])content;
+		object[] data = (object[])content;
 		// Every subscribed part receives every event, so element 0 selects the target: a slot key,
 		// or null for the body.
-		if (!((array[0] == null && this is BodyBase) || ((bool)slot && (string)array[0] == slot.key)))
+		if (!((data[0] == null && this is BodyBase) || (slot && (string)data[0] == slot.key)))
 		{
 			return;
 		}
 		switch (eventcode)
 		{
 		case 6:
-			SetSliderValue((float)array[1]);
+			SetSliderValue((float)data[1]);
 			break;
 		case 4:
 			// Replays the owner's damage number without raising it again.
-			MakeFlyDamageRPC((Vector3)array[1], (float)array[2], (bool)array[3], (bool)array[4]);
+			MakeFlyDamageRPC((Vector3)data[1], (float)data[2], (bool)data[3], (bool)data[4]);
 			break;
 		}
 	}
@@ -317,22 +314,21 @@ public class Additional : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)vehicle.vPreview)
+		if (vehicle.vPreview)
 		{
 			if (vehicle.vPreview.mainPreviewCar && !GetComponent<Rigidbody2D>())
 			{
-				Rigidbody2D rigidbody2D = base.gameObject.AddComponent<Rigidbody2D>();
-				rigidbody2D.isKinematic = true;
+				gameObject.AddComponent<Rigidbody2D>().isKinematic = true;
 			}
 		}
 		else
 		{
-			Utils.AddCollisionTranlaters(base.transform, this);
+			Utils.AddCollisionTranlaters(transform, this);
 		}
 		// Children are placed once everything below is loaded; completion then goes to the parent
 		// slot's owner, or to the vehicle for the root.
 		UpdateChildrenTransform();
-		if ((bool)slot)
+		if (slot)
 		{
 			slot.owner.OnChildrenLoaded(slot);
 		}
@@ -348,11 +344,11 @@ public class Additional : MonoBehaviour
 		// Suspension parts keep their scale.
 		if (!(this is SuspensionBase))
 		{
-			base.transform.localScale = Vector3.one;
+			transform.localScale = Vector3.one;
 		}
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				slot.additional.SetDirection(direction);
 			}
@@ -374,7 +370,7 @@ public class Additional : MonoBehaviour
 		}
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				slot.additional.CollectAttributes(outAttrs);
 			}
@@ -413,12 +409,12 @@ public class Additional : MonoBehaviour
 
 	private void SendSliderValue()
 	{
-		PhotonNetwork.RaiseEvent(6, new object[2] { slot.key, sliderValue }, true, null);
+		PhotonNetwork.RaiseEvent(6, new object[] { slot.key, sliderValue }, true, null);
 	}
 
 	public virtual string GetKey()
 	{
-		if ((bool)slot)
+		if (slot)
 		{
 			return slot.GetName();
 		}
@@ -428,8 +424,7 @@ public class Additional : MonoBehaviour
 
 	public virtual void ReplaceShaders()
 	{
-		SpriteRenderer[] array = GetRenderers();
-		foreach (SpriteRenderer spriteRenderer in array)
+		foreach (SpriteRenderer spriteRenderer in GetRenderers())
 		{
 			spriteRenderer.sharedMaterial.shader = GameSettings.SpriteShader;
 		}
@@ -452,17 +447,17 @@ public class Additional : MonoBehaviour
 	{
 		// Depth-first: checks this slot, then each child subtree in slot order; returns the first
 		// match or null.
-		if ((bool)slot && slot.key == slotKey)
+		if (slot && slot.key == slotKey)
 		{
 			return this;
 		}
 		Additional additional = null;
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				additional = slot.additional.FindPart(slotKey);
-				if ((bool)additional)
+				if (additional)
 				{
 					return additional;
 				}
@@ -480,8 +475,7 @@ public class Additional : MonoBehaviour
 		{
 			return;
 		}
-		SpriteRenderer[] array = GetRenderers();
-		foreach (SpriteRenderer spriteRenderer in array)
+		foreach (SpriteRenderer spriteRenderer in GetRenderers())
 		{
 			Color color = spriteRenderer.color;
 			color.a = 1f;
@@ -501,12 +495,12 @@ public class Additional : MonoBehaviour
 	{
 		// Returns the fraction of cooldown left, from 1 down to 0. With a cooldown of 2 used 0.5 s
 		// ago, the result is 1 - 0.25 = 0.75.
-		float num = currentAttributes[VehicleAttribute.AttackSpeed] + extraReloadTime;
-		if (lastUseTime == 0f || num < time - lastUseTime)
+		float reloadTime = currentAttributes[VehicleAttribute.AttackSpeed] + extraReloadTime;
+		if (lastUseTime == 0f || reloadTime < time - lastUseTime)
 		{
 			return 0f;
 		}
-		return 1f - (time - lastUseTime) / num;
+		return 1f - (time - lastUseTime) / reloadTime;
 	}
 
 	public virtual float CalculateResistance(float damage, Collider2D collider)
@@ -515,7 +509,7 @@ public class Additional : MonoBehaviour
 		// Armour 10 removes 0.6/1.6 = 37.5%, so 100 becomes 62.5, and a collider multiplier of 2
 		// then gives 125. The reduction approaches 100% but never reaches it.
 		damage -= damage * (0.06f * armor / (1f + 0.06f * armor));
-		if ((bool)collider && extraDamageParts.ContainsKey(collider))
+		if (collider && extraDamageParts.ContainsKey(collider))
 		{
 			damage *= extraDamageParts[collider];
 		}
@@ -527,9 +521,9 @@ public class Additional : MonoBehaviour
 		// Other clients get event 4, and the sender shows its own number below.
 		if (needReplicate)
 		{
-			PhotonNetwork.RaiseEvent(4, new object[5]
+			PhotonNetwork.RaiseEvent(4, new object[]
 			{
-				(!slot) ? null : slot.key,
+				slot ? slot.key : null,
 				position,
 				damage,
 				isCritical,
@@ -550,7 +544,7 @@ public class Additional : MonoBehaviour
 		damage = CalculateResistance(damage, collider);
 		// Health is not changed here; the reduced damage goes to the vehicle with the slot key, or
 		// null for the root.
-		vehicle.ApplyDamage(damage, (!slot) ? null : slot.key);
+		vehicle.ApplyDamage(damage, slot ? slot.key : null);
 		return damage;
 	}
 
@@ -576,7 +570,7 @@ public class Additional : MonoBehaviour
 	{
 		// Stops listening before the vehicle handles the loss.
 		PhotonNetwork.OnEventCall -= OnEvent;
-		vehicle.DetailDestroyed((!slot) ? null : slot.key);
+		vehicle.DetailDestroyed(slot ? slot.key : null);
 	}
 
 	public virtual void DestroyedRPC()
@@ -585,7 +579,7 @@ public class Additional : MonoBehaviour
 		isAlive = false;
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				slot.additional.DestroyedRPC();
 			}
@@ -594,23 +588,22 @@ public class Additional : MonoBehaviour
 		{
 			OnDeath(this);
 		}
-		if ((bool)slot)
+		if (slot)
 		{
 			slot.additional = null;
 		}
 		// Turns the part into loose debris: unparented, on its own layer, with solid colliders and
 		// a spinning dynamic body, then hidden after 5 seconds.
-		base.transform.parent = null;
-		base.gameObject.SetLayer(LayerMask.NameToLayer("Destroyed Details"));
-		Collider2D[] componentsInChildrenAll = base.transform.GetComponentsInChildrenAll<Collider2D>();
-		foreach (Collider2D collider2D in componentsInChildrenAll)
+		transform.parent = null;
+		gameObject.SetLayer(LayerMask.NameToLayer("Destroyed Details"));
+		foreach (Collider2D collider2D in transform.GetComponentsInChildrenAll<Collider2D>())
 		{
 			collider2D.isTrigger = false;
 		}
 		Rigidbody2D rigidbody2D = GetComponent<Rigidbody2D>();
 		if (!rigidbody2D)
 		{
-			rigidbody2D = base.gameObject.AddComponent<Rigidbody2D>();
+			rigidbody2D = gameObject.AddComponent<Rigidbody2D>();
 		}
 		rigidbody2D.isKinematic = false;
 		rigidbody2D.angularVelocity = 40f;
@@ -619,7 +612,7 @@ public class Additional : MonoBehaviour
 
 	private void Deactivate()
 	{
-		base.gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	public virtual bool CanUpdate()
@@ -629,7 +622,7 @@ public class Additional : MonoBehaviour
 		{
 			return false;
 		}
-		if ((bool)vehicle.vPreview)
+		if (vehicle.vPreview)
 		{
 			return false;
 		}
@@ -640,16 +633,15 @@ public class Additional : MonoBehaviour
 	{
 		if (hightlighted)
 		{
-			SpriteRenderer[] array = GetRenderers();
-			foreach (SpriteRenderer obj in array)
+			foreach (SpriteRenderer spriteRenderer in GetRenderers())
 			{
-				Color color = obj.color;
-				Color a = obj.color;
-				color.a = 1f;
-				a.a = GameSettings.DetailHightLightAlpha;
+				Color opaque = spriteRenderer.color;
+				Color faded = spriteRenderer.color;
+				opaque.a = 1f;
+				faded.a = GameSettings.DetailHightLightAlpha;
 				// Alpha swings between 1 and DetailHightLightAlpha, following |sin| of time times
 				// the speed.
-				obj.color = Color.Lerp(color, a, Mathf.Abs(Mathf.Sin(Time.timeSinceLevelLoad * GameSettings.DetailHightLightSpeed)));
+				spriteRenderer.color = Color.Lerp(opaque, faded, Mathf.Abs(Mathf.Sin(Time.timeSinceLevelLoad * GameSettings.DetailHightLightSpeed)));
 			}
 		}
 	}
@@ -671,7 +663,7 @@ public class Additional : MonoBehaviour
 		}
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				if (updateChildrenPosition)
 				{
@@ -687,7 +679,7 @@ public class Additional : MonoBehaviour
 
 	public virtual void UpdatePositionFromSlot(Vector3 position)
 	{
-		base.transform.position = position;
+		transform.position = position;
 	}
 
 	public virtual void UpdateRotationFromSlot(float rotation)
@@ -720,12 +712,12 @@ public class Additional : MonoBehaviour
 		}
 		foreach (BodySlot slot in slots)
 		{
-			if ((bool)slot.additional)
+			if (slot.additional)
 			{
 				slot.additional.RemoveFromCar();
 			}
 		}
-		if ((bool)slot)
+		if (slot)
 		{
 			slot.additional = null;
 		}
@@ -733,7 +725,7 @@ public class Additional : MonoBehaviour
 		{
 			vehicle.body = null;
 		}
-		Utils.ObjectDestroy(base.gameObject);
+		Utils.ObjectDestroy(gameObject);
 	}
 
 	private void OnInputUpAsButton()
@@ -744,7 +736,7 @@ public class Additional : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)Hangar.selectedDetail)
+		if (Hangar.selectedDetail)
 		{
 			if (hightlighted)
 			{
@@ -753,7 +745,7 @@ public class Additional : MonoBehaviour
 		}
 		else
 		{
-			Hangar.SetActiveDetail((!(Hangar.activeDetail != this)) ? null : this);
+			Hangar.SetActiveDetail((Hangar.activeDetail == this) ? null : this);
 		}
 	}
 

@@ -101,23 +101,23 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 			return;
 		}
 		Gui.Loading(false, "loading");
-		base.gameObject.SetActive(value: true);
-		List<Dictionary<string, string>> list = new List<Dictionary<string, string>>();
+		gameObject.SetActive(true);
+		List<Dictionary<string, string>> levelParams = new List<Dictionary<string, string>>();
 		for (int j = 1; j <= item.maxLevel; j++)
 		{
-			string text = item.key;
+			string key = item.key;
 			if (j > 1)
 			{
-				text = item.key + "_" + j;
+				key = item.key + "_" + j;
 			}
-			if (!details.ContainsKey(text) || !details[text])
+			if (!details.ContainsKey(key) || !details[key])
 			{
 				continue;
 			}
 			if (j == item.level || j == 1)
 			{
-				LabItem labItem = Laboratory.GetItem(text);
-				if ((bool)labItem && labItem.IsFlag)
+				LabItem labItem = Laboratory.GetItem(key);
+				if (labItem && labItem.IsFlag)
 				{
 					SetIcon(Flag.Bundle.GetTexture(Hangar.currentCarPurchases["flag"].ToString()));
 				}
@@ -126,28 +126,28 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 					BundlesManager.Load<Sprite>("ic_" + item.detailName, SetIcon);
 				}
 			}
-			list.Add(details[text].GetListOfParams());
+			levelParams.Add(details[key].GetListOfParams());
 		}
 		grid.RemoveChildren();
-		string text2 = "<color={0}>{1}</color>";
-		if (list.Count > 0)
+		string colored = "<color={0}>{1}</color>";
+		if (levelParams.Count > 0)
 		{
-			foreach (KeyValuePair<string, string> item2 in list[0])
+			foreach (KeyValuePair<string, string> param in levelParams[0])
 			{
 				LabDetailsLine labDetailsLine = Utils.Instantiate<LabDetailsLine>(linePrefab, grid, false, true, false);
-				string text3 = string.Format(text2, (item.level == 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), item2.Value);
-				for (int j = 1; j < list.Count; j++)
+				string values = string.Format(colored, (item.level == 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), param.Value);
+				for (int j = 1; j < levelParams.Count; j++)
 				{
-					if (list[j].ContainsKey(item2.Key))
+					if (levelParams[j].ContainsKey(param.Key))
 					{
-						text3 = text3 + " / " + string.Format(text2, (item.level == j + 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), list[j][item2.Key]);
+						values = values + " / " + string.Format(colored, (item.level == j + 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), levelParams[j][param.Key]);
 					}
 				}
-				labDetailsLine.Init(item2.Key, text3);
+				labDetailsLine.Init(param.Key, values);
 			}
 		}
-		int num = 0;
-		int num2 = 0;
+		int gold = 0;
+		int silver = 0;
 		upgradePanel.SetActive(item.IsOpened);
 		researchPanel.SetActive(!item.IsOpened);
 		levelText.text = item.data["r"].ToString();
@@ -156,55 +156,55 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 			upgradeBtn.SetActive(item.level < item.maxLevel);
 			if (item.level < item.maxLevel)
 			{
-				num = (int)item.data["l"][item.level - 1]["g"];
-				num2 = (int)item.data["l"][item.level - 1]["s"];
-				priceGold.SetActive(num != 0);
-				priceSilver.SetActive(num2 != 0);
-				goldText.text = num.ToString();
-				silverText.text = num2.ToString();
+				gold = (int)item.data["l"][item.level - 1]["g"];
+				silver = (int)item.data["l"][item.level - 1]["s"];
+				priceGold.SetActive(gold != 0);
+				priceSilver.SetActive(silver != 0);
+				goldText.text = gold.ToString();
+				silverText.text = silver.ToString();
 			}
 			else
 			{
-				priceGold.gameObject.SetActive(value: false);
-				priceSilver.gameObject.SetActive(value: false);
+				priceGold.gameObject.SetActive(false);
+				priceSilver.gameObject.SetActive(false);
 			}
-			num = (int)item.data["bg"];
-			num2 = (int)item.data["bs"];
-			countPriceGold.SetActive(num != 0);
-			countPriceSilver.SetActive(num2 != 0);
-			countGoldText.text = num.ToString();
-			countSilverText.text = num2.ToString();
+			gold = (int)item.data["bg"];
+			silver = (int)item.data["bs"];
+			countPriceGold.SetActive(gold != 0);
+			countPriceSilver.SetActive(silver != 0);
+			countGoldText.text = gold.ToString();
+			countSilverText.text = silver.ToString();
 			countText.text = item.count + "/" + item.maxCount;
 			countBtn.SetActive(item.count < item.maxCount);
 			btnBuyText.SetPhrase(item.count == 0 ? "buy" : "buy_enother");
 			sellNum.min = 1;
 			sellNum.max = item.count;
-			sellPanel.SetActive(item.count > (int)item.data["c"] && (num2 != 0 || num != 0));
+			sellPanel.SetActive(item.count > (int)item.data["c"] && (silver != 0 || gold != 0));
 		}
 		else if (!item.researched)
 		{
-			num = (int)item.data["g"];
-			num2 = (int)item.data["s"];
-			researchProgress.gameObject.SetActive(value: false);
-			researchPriceGold.SetActive(num != 0);
-			researchPriceSilver.SetActive(num2 != 0);
-			researchGoldText.text = num.ToString();
-			researchSilverText.text = num2.ToString();
-			researchAllTime.gameObject.SetActive(value: true);
+			gold = (int)item.data["g"];
+			silver = (int)item.data["s"];
+			researchProgress.gameObject.SetActive(false);
+			researchPriceGold.SetActive(gold != 0);
+			researchPriceSilver.SetActive(silver != 0);
+			researchGoldText.text = gold.ToString();
+			researchSilverText.text = silver.ToString();
+			researchAllTime.gameObject.SetActive(true);
 			researchAllTime.text = Utils.FormatTimeLeft((int)item.data["t"]);
 			researchBtnText.SetPhrase("research");
 		}
 		else
 		{
-			researchAllTime.gameObject.SetActive(value: false);
-			researchProgress.gameObject.SetActive(value: true);
+			researchAllTime.gameObject.SetActive(false);
+			researchProgress.gameObject.SetActive(true);
 			int timeStamp = Utils.GetTimeStamp();
 			researchProgress.Min = 0f;
 			researchProgress.Max = (int)item.data["t"];
 			researchProgress.Value = researchProgress.Max - (Hangar.currentDetails[item.key].researchEndTime - timeStamp);
 			researchTime.text = Utils.FormatTimeLeft(Hangar.currentDetails[item.key].researchEndTime - timeStamp);
-			researchPriceGold.SetActive(value: true);
-			researchPriceSilver.SetActive(value: false);
+			researchPriceGold.SetActive(true);
+			researchPriceSilver.SetActive(false);
 			researchGoldText.text = Utils.TimeToGold(Hangar.currentDetails[item.key].researchEndTime - timeStamp).ToString();
 			researchBtnText.SetPhrase("finish");
 		}
@@ -222,23 +222,23 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 			return;
 		}
 		driver = go.GetComponent<Driver>();
-		if ((bool)driver)
+		if (driver)
 		{
 			phrases = new List<string>();
 			Hangar.editedCar["settings"]["phrases"].SetJsonType(JsonType.Object);
 			if (Hangar.editedCar["settings"]["phrases"].ContainsKey(item.key))
 			{
-				JsonData jsonData = Hangar.editedCar["settings"]["phrases"][item.key];
-				for (int j = 0; j < jsonData.Count && j < GameSettings.MaxDriverPhrases; j++)
+				JsonData savedPhrases = Hangar.editedCar["settings"]["phrases"][item.key];
+				for (int j = 0; j < savedPhrases.Count && j < GameSettings.MaxDriverPhrases; j++)
 				{
-					string text = jsonData[j].ToString();
-					if (Laboratory.labPhrases.ContainsKey(text))
+					string phrase = savedPhrases[j].ToString();
+					if (Laboratory.labPhrases.ContainsKey(phrase))
 					{
-						phrases.Add(text);
+						phrases.Add(phrase);
 					}
 				}
 			}
-			phrasesPanel.SetActive(value: true);
+			phrasesPanel.SetActive(true);
 			phrasesGrid.RemoveChildren();
 			foreach (Driver.Emotion value in System.Enum.GetValues(typeof(Driver.Emotion)))
 			{
@@ -247,7 +247,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 		}
 		else
 		{
-			phrasesPanel.SetActive(value: false);
+			phrasesPanel.SetActive(false);
 		}
 	}
 
@@ -257,7 +257,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 		{
 			return;
 		}
-		if ((bool)image)
+		if (image)
 		{
 			icon.sprite = image;
 		}
@@ -265,7 +265,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 
 	public static void SavePhrases()
 	{
-		if ((bool)driver)
+		if (driver)
 		{
 			Hangar.editedCar["settings"]["phrases"][item.key] = new JsonData();
 			foreach (string phrase in phrases)
@@ -278,7 +278,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 
 	private void Update()
 	{
-		if ((bool)item && Hangar.currentDetails.ContainsKey(item.key))
+		if (item && Hangar.currentDetails.ContainsKey(item.key))
 		{
 			int timeStamp = Utils.GetTimeStamp();
 			if (Hangar.currentDetails[item.key].researchEndTime > timeStamp)
@@ -293,7 +293,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 	public void Hide()
 	{
 		item = null;
-		self.gameObject.SetActive(value: false);
+		self.gameObject.SetActive(false);
 	}
 
 	public void Upgrade()

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,33 +11,33 @@ public class LabDetailsPhraseCategory : MonoBehaviour
 	public void Init(Driver driver, Driver.Emotion emotion)
 	{
 		title.SetPhrase(emotion.ToString());
-		bool flag = false;
-		bool flag2 = false;
-		LabDetailPhrase labDetailPhrase = null;
+		bool anyPhrase = false;
+		bool anyChosen = false;
+		LabDetailPhrase firstPhrase = null;
 		foreach (Driver.Phrase driverPhrase in driver.driverPhrases)
 		{
 			if (driverPhrase.emotion == emotion && Laboratory.labPhrases.ContainsKey(driverPhrase.key))
 			{
-				LabDetailPhrase labDetailPhrase2 = Utils.Instantiate<LabDetailPhrase>(phrasePrefab, grid, true, true, false);
-				labDetailPhrase2.Init(driverPhrase, this);
-				flag = true;
-				if (labDetailPhrase2.toggle.isOn)
+				LabDetailPhrase phrase = Utils.Instantiate<LabDetailPhrase>(phrasePrefab, grid, true, true, false);
+				phrase.Init(driverPhrase, this);
+				anyPhrase = true;
+				if (phrase.toggle.isOn)
 				{
-					flag2 = true;
+					anyChosen = true;
 				}
-				if (!labDetailPhrase)
+				if (!firstPhrase)
 				{
-					labDetailPhrase = labDetailPhrase2;
+					firstPhrase = phrase;
 				}
 			}
 		}
-		if (!flag)
+		if (!anyPhrase)
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			Destroy(gameObject);
 		}
-		else if (!flag2 && (bool)labDetailPhrase)
+		else if (!anyChosen && firstPhrase)
 		{
-			labDetailPhrase.toggle.isOn = true;
+			firstPhrase.toggle.isOn = true;
 		}
 	}
 }

@@ -11,7 +11,7 @@ public class LabToggle : MonoBehaviour
 
 	public void Init(int tab, string name)
 	{
-		base.transform.localPosition = Vector3.zero;
+		transform.localPosition = Vector3.zero;
 		this.tab = tab;
 		labelOff.GetComponent<Localization>().SetPhrase(name);
 		labelOn.GetComponent<Localization>().SetPhrase(name);

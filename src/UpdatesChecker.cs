@@ -32,6 +32,6 @@ public class UpdatesChecker : MonoBehaviour
 
 	void Progress(int i)
 	{
-		progress.Value = (float)i;
+		progress.Value = i;
 	}
 }
