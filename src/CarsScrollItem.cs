@@ -103,9 +103,9 @@ public class CarsScrollItem : MonoBehaviour, IPointerClickHandler
 		ConfirmPanel.Show(Localization.Get("buy_car_confirm"), BuyConfirm, GameSettings.CarPriceGold, GameSettings.CarPriceSilver);
 	}
 	
-	public void BuyConfirm(bool state)
+	public void BuyConfirm(bool confirmed)
 	{
-		if (state)
+		if (confirmed)
 		{
 			// The request carries no data; the server chooses the new car.
 			PHP.Request(PHPAction.BuyCar, null, BuyCallback, false);

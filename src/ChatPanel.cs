@@ -155,9 +155,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_delete_confirm"), DeleteConfirm);
     }
 
-    private void DeleteConfirm(bool flag)
+    private void DeleteConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;
@@ -174,9 +174,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_ignore_confirm"), IgnoreConfirm);
     }
 
-    private void IgnoreConfirm(bool flag)
+    private void IgnoreConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;
@@ -193,9 +193,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_unignore_confirm"), UnignoreConfirm);
     }
 
-    private void UnignoreConfirm(bool flag)
+    private void UnignoreConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;

@@ -147,9 +147,9 @@ public class DetailInfo
         }
     }
 
-    public void FinishResearchConfirm(bool flag)
+    public void FinishResearchConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             Gui.Loading(true, "loading");
 
@@ -185,9 +185,9 @@ public class DetailInfo
         }
     }
 
-    public void ResearchConfirm(bool flag)
+    public void ResearchConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             Gui.Loading(true, "loading");
 
@@ -217,9 +217,9 @@ public class DetailInfo
         }
     }
 
-    public void BuyConfirm(bool flag)
+    public void BuyConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             Gui.Loading(true, "loading");
 
@@ -250,9 +250,9 @@ public class DetailInfo
         }
     }
 
-    public void UpgradeConfirm(bool flag)
+    public void UpgradeConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             Gui.Loading(true, "loading");
 
@@ -285,11 +285,11 @@ public class DetailInfo
         ConfirmPanel.Show(Localization.Get("cant_sell_detail"));
     }
 
-    public void SellConfirm(bool flag)
+    public void SellConfirm(bool confirmed)
     {
         // Checks again that the owned count is above the free count "c" before the request is
         // sent.
-        if (flag && data != null && count > (int) data["c"])
+        if (confirmed && data != null && count > (int) data["c"])
         {
             Gui.Loading(true, "loading");
 

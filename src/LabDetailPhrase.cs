@@ -123,9 +123,9 @@ public class LabDetailPhrase : MonoBehaviour
 		}
 	}
 	
-	public void BuyConfirm(bool flag)
+	public void BuyConfirm(bool confirmed)
 	{
-		if (flag)
+		if (confirmed)
 		{
 			Gui.Loading();
 

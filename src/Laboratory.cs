@@ -204,9 +204,9 @@ public class Laboratory : MonoBehaviour, IAwakeable, IUpdateable
             ConfirmPanel.Show(Localization.Get("flag_change_confirm"), OnFlagConfirmed, GameSettings.FlagPrice);
         }
     }
-    static void OnFlagConfirmed(bool flag)
+    static void OnFlagConfirmed(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             Gui.Loading(true, "loading");
 

@@ -95,9 +95,9 @@ public class SettingsMenu : MonoBehaviour, IAwakeable
         }
     }
 
-    public void GiveUpConfirm(bool flag)
+    public void GiveUpConfirm(bool confirmed)
     {
-        if (flag && MatchController.isBattleScene)
+        if (confirmed && MatchController.isBattleScene)
         {
             MatchController.self.LeaveMatch();
         }
