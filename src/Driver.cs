@@ -115,7 +115,7 @@ public class Driver : CharacterBase {
             return;
         if (!transform || !vehicle)
             return;
-        if (!(talkingOrDamaged)) {
+        if (!talkingOrDamaged) {
             foreach (var r in GetRenderers()) {
                 if (r)
                     r.sprite = lastDir == 0 ? idle : (vehicle.direction == VehicleOrientation.Left) ^ lastDir < 0 ? fwd : bwd;

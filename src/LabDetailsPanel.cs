@@ -129,18 +129,18 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 			levelParams.Add(details[key].GetListOfParams());
 		}
 		grid.RemoveChildren();
-		string colored = "<color={0}>{1}</color>";
+		string colorFormat = "<color={0}>{1}</color>";
 		if (levelParams.Count > 0)
 		{
 			foreach (KeyValuePair<string, string> param in levelParams[0])
 			{
 				LabDetailsLine labDetailsLine = Utils.Instantiate<LabDetailsLine>(linePrefab, grid, false, true, false);
-				string values = string.Format(colored, (item.level == 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), param.Value);
+				string values = string.Format(colorFormat, (item.level == 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), param.Value);
 				for (int j = 1; j < levelParams.Count; j++)
 				{
 					if (levelParams[j].ContainsKey(param.Key))
 					{
-						values = values + " / " + string.Format(colored, (item.level == j + 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), levelParams[j][param.Key]);
+						values = values + " / " + string.Format(colorFormat, (item.level == j + 1) ? colorCurrentLevel.ToHex() : colorIdle.ToHex(), levelParams[j][param.Key]);
 					}
 				}
 				labDetailsLine.Init(param.Key, values);
